@@ -2,13 +2,10 @@ using BepInEx.Logging;
 using System;
 using System.Linq;
 using TheCosmospectre.Hooks;
-using TheCosmospectre.Miscs;
 using RWCustom;
-using Nutils.extension;
 using System.IO;
 using Mono.Cecil.Cil;
 using Mono.Cecil;
-using IL.JollyCoop.StatsMenus;
 using SlugBase.SaveData;
 
 namespace TheCosmospectre;

@@ -1,7 +1,6 @@
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
 using MoreSlugcats;
-using static MonoMod.Cil.RuntimeILReferenceBag.FastDelegateInvokers;
 using System.Runtime.CompilerServices;
 using MonoMod.RuntimeDetour;
 using Random = UnityEngine.Random;

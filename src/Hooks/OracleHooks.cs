@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using MonoMod.Cil;
 using Mono.Cecil.Cil;
+using SlugBase.SaveData;
 using Random = UnityEngine.Random;
 using TheCosmospectre.Effects;
 

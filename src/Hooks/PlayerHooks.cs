@@ -9,8 +9,6 @@ using RWCustom;
 using SlugBase;
 using Nutils.hook;
 
-using TheCosmospectre.Beams;
-
 namespace TheCosmospectre.Hooks
 {
     public static class PlayerHooks
@@ -70,7 +68,7 @@ namespace TheCosmospectre.Hooks
         /// spear in either hand that is not a StarSpear, with at least 1 food, is checked first. So
         /// a spear in one hand and a rock in the other gives 1, and two rocks need 2 food.
         /// </summary>
-        public static int CanBeCrafted(Player player)
+        public static int CanBeCrafted(this Player player)
         {
             if (player.slugcatStats.name == Plugin.TheCosmospectre)
             {

@@ -664,7 +664,7 @@ public class PlayerModule
             }
             if (abstractCreature.realizedCreature != null && (abstractCreature.realizedCreature as Player).spearOnBack != null && (abstractCreature.realizedCreature as Player).spearOnBack.spear != null)
             {
-                abstractSpear = (abstractCreature.realizedCreature as Player).spearOnBack.spear;
+                abstractSpear = (abstractCreature.realizedCreature as Player).spearOnBack.spear.abstractSpear;
             }
             abstractCreature.timeSpentHere = 0;
             abstractCreature.distanceToMyNode = 0;
@@ -719,9 +719,9 @@ public class PlayerModule
             }
             // Realizing the creature can replace the spear on its back. The spear saved before the
             // move is reattached, along with its stick, so it is not lost in the switch.
-            if (abstractSpear != null && (abstractCreature.realizedCreature as Player).spearOnBack != null && (abstractCreature.realizedCreature as Player).spearOnBack.spear != abstractSpear)
+            if (abstractSpear != null && (abstractCreature.realizedCreature as Player).spearOnBack != null && (abstractCreature.realizedCreature as Player).spearOnBack.spear.abstractSpear != abstractSpear)
             {
-                (abstractCreature.realizedCreature as Player).spearOnBack.SpearToBack(abstractSpear);
+                (abstractCreature.realizedCreature as Player).spearOnBack.SpearToBack(abstractSpear.realizedObject as Spear);
                 (abstractCreature.realizedCreature as Player).abstractPhysicalObject.stuckObjects.Add((abstractCreature.realizedCreature as Player).spearOnBack.abstractStick);
             }
             // The stomach object is restored only if realizing left the stomach empty, so an

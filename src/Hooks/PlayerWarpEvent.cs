@@ -1,6 +1,3 @@
-using TheCosmospectre.Effect;
-using TheCosmospectre.Save;
-
 namespace TheCosmospectre.Hooks
 {
     /// <summary>

@@ -85,9 +85,19 @@ namespace TheCosmospectre.Hooks
             if (currentEvent == null && (events.Count > 0 || spEvents.Count > 0))
             {
                 var nowEvent = creature.room == null ? new ObjectEvent(creature.abstractPhysicalObject) : new ObjectEvent(creature);
-                currentEvent = PopLastEvent();
+                // Rewind starts by blending from the object's present state toward the most
+                // recent snapshot.
+                currentEvent = nowEvent;
                 preEvent = PopLastEvent();
                 currentEvent.DoEventAtThisTick(creature, nowEvent);
+
+                if (creature is Weapon weapon)
+                {
+                    // Weapons are set free with no spin so their own motion does not fight the
+                    // interpolation.
+                    weapon.ChangeMode(Weapon.Mode.Free);
+                    weapon.rotationSpeed = 0f;
+                }
             }
             if (preEvent != null && currentEvent != null)
             {
@@ -132,9 +142,12 @@ namespace TheCosmospectre.Hooks
         public Vector2[] lastChunkPos;
         public Vector2[] chunkPos;
         public readonly WorldCoordinate pos;
+        readonly Vector2 rotation;
         public ObjectEvent(PhysicalObject ob) : this(ob.abstractPhysicalObject)
         {
             chunkPos = ob.bodyChunks.Select(i => i.pos).ToArray();
+            if (ob is Weapon weapon)
+                rotation = weapon.rotation;
         }
         public ObjectEvent(AbstractPhysicalObject ob)
         {
@@ -153,12 +166,21 @@ namespace TheCosmospectre.Hooks
         {
             obj.abstractPhysicalObject.pos.Tile = IntVector2.FromVector2(Vector2.Lerp(pos.Tile.ToVector2(), preTick.pos.Tile.ToVector2(), timeStacker));
             // Chunks move only in a room, and only if both snapshots captured chunk positions.
-            if (preTick is ObjectEvent _preTick && obj.room != null)
+            // Held objects keep their positions so they follow their holder; weapon rotation still
+            // rewinds.
+            if (preTick is ObjectEvent _preTick && obj.room != null && chunkPos != null && _preTick.chunkPos != null
+                && obj.grabbedBy.Count == 0)
             {
                 for (int i = 0; i < obj.bodyChunks.Length; i++)
                 {
                     obj.bodyChunks[i].pos = Vector2.Lerp(chunkPos[i], _preTick.chunkPos[i], timeStacker);
                 }
+            }
+            if (obj is Weapon weapon)
+            {
+                // lastRotation is set so the rewound rotation renders smoothly.
+                weapon.lastRotation = weapon.rotation;
+                weapon.rotation = Vector2.Lerp(rotation, preTick.rotation, timeStacker);
             }
         }
     }

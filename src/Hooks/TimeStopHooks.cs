@@ -4,6 +4,7 @@ using RWCustom;
 using SlugBase.Features;
 using SlugBase;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 namespace TheCosmospectre.Hooks
 {

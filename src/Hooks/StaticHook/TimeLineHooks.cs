@@ -1,7 +1,6 @@
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 using MonoMod.RuntimeDetour;
-using RegionKit;
 using SlugBase.Features;
 using SlugBase;
 using System;

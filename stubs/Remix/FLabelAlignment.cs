@@ -1,0 +1,7 @@
+// Plain stand-in for the sprite library's label alignment.
+public enum FLabelAlignment
+{
+    Center,
+    Left,
+    Right
+}

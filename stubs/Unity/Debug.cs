@@ -1,0 +1,13 @@
+// Plain stand-in for the engine's log: prints each message to the console with a short tag.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine("[Log] " + message);
+        public static void LogWarning(object message) => Console.WriteLine("[Warning] " + message);
+        public static void LogError(object message) => Console.WriteLine("[Error] " + message);
+        public static void LogException(Exception exception) => Console.WriteLine("[Exception] " + exception);
+    }
+}
