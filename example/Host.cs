@@ -49,7 +49,7 @@ namespace Example
             }
             catch (Exception e)
             {
-                Console.WriteLine($"[Host] error in '{line.Trim()}': {e.Message}");
+                Console.WriteLine($"[Host] error in '{line.Trim()}': {e}");
             }
         }
 

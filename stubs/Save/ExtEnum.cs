@@ -18,6 +18,11 @@ public abstract class ExtEnum<T> where T : ExtEnum<T>
 {
     public static readonly ExtEnumType values = new();
 
+    /// <summary>
+    /// The derived type's static names register before anyone reads the registered names.
+    /// </summary>
+    static ExtEnum() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(T).TypeHandle);
+
     public readonly string value;
 
     public ExtEnum(string value, bool register = false)
