@@ -136,7 +136,7 @@ namespace Example
                     break;
                 case "holddone":
                     Plugin.options.Tabs.SelectMany(t => t.items).OfType<OpHoldButton>().First().PressDone();
-                    Remix();
+                    Remix(false);
                     break;
                 case "mods":
                     ModManager.ActiveMods = ModManager.InstalledMods.FindAll(m => args.Contains(m.id));
@@ -213,9 +213,10 @@ namespace Example
             Console.WriteLine($"[Host] gave {obj.realizedObject.GetType().Name}");
         }
 
-        private static void Remix()
+        private static void Remix(bool build = true)
         {
-            Plugin.options.Initialize();
+            if (build)
+                Plugin.options.Initialize();
             foreach (var tab in Plugin.options.Tabs)
             {
                 Console.WriteLine($"[Remix] tab {tab.name}");
