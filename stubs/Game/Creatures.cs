@@ -60,14 +60,18 @@ internal static class CreatureBody
     }
 
     /// <summary>
-    /// A hold on a chunk ends when the chunk's owner leaves the holder's room.
+    /// A hold on a chunk ends when the chunk's owner leaves the holder's room. Holders pull what
+    /// they held since the last frame before they catch anew, so a catch their hooks undo never pulls.
     /// </summary>
     public static BodyChunk Keep(BodyChunk chunk, Room room) => chunk != null && chunk.owner.room == room && room != null ? chunk : null;
 
+    /// <summary>
+    /// Moves a held chunk toward the holder by up to strength a frame.
+    /// </summary>
     public static void Pull(BodyChunk chunk, Vector2 to, float strength)
     {
         if (chunk != null)
-            chunk.vel += Custom.DirVec(chunk.pos, to) * strength;
+            chunk.pos += Custom.DirVec(chunk.pos, to) * Mathf.Min(strength, Vector2.Distance(chunk.pos, to));
     }
 }
 
@@ -148,9 +152,13 @@ public class LizardVoice
         this.lizard = lizard;
     }
 
+    /// <summary>
+    /// Prints the sound; a silent one (no intensity) is not heard.
+    /// </summary>
     public void MakeSound(LizardVoice.Emotion emotion, float intensity)
     {
-        Debug.Log($"[Sound] {lizard.Template.type} {emotion} {intensity:0.##}");
+        if (intensity > 0f)
+            Debug.Log($"[Sound] {lizard.Template.type} {emotion} {intensity:0.##}");
     }
 
     public class Emotion : ExtEnum<Emotion>
@@ -179,8 +187,10 @@ public class LizardTongue
     public void Update() => HookChain<On.LizardTongue.orig_Update, On.LizardTongue.hook_Update>.Get(static self =>
     {
         var head = self.lizard.bodyChunks[0];
-        self.attached = self.lizard.Consious ? CreatureBody.Keep(self.attached, self.lizard.room) ?? CreatureBody.Nearest(self.lizard.room, head.pos, 60f, self.lizard) : null;
+        self.attached = self.lizard.Consious ? CreatureBody.Keep(self.attached, self.lizard.room) : null;
         CreatureBody.Pull(self.attached, head.pos, 0.5f);
+        if (self.lizard.Consious)
+            self.attached ??= CreatureBody.Nearest(self.lizard.room, head.pos, 60f, self.lizard);
     })(this);
 }
 
@@ -268,8 +278,10 @@ public class DaddyTentacle
     public void Update() => HookChain<On.DaddyTentacle.orig_Update, On.DaddyTentacle.hook_Update>.Get(static self =>
     {
         var body = self.daddy.mainBodyChunk;
-        self.grabChunk = self.daddy.Consious ? CreatureBody.Keep(self.grabChunk, self.daddy.room) ?? CreatureBody.Nearest(self.daddy.room, body.pos, 150f, self.daddy) : null;
+        self.grabChunk = self.daddy.Consious ? CreatureBody.Keep(self.grabChunk, self.daddy.room) : null;
         CreatureBody.Pull(self.grabChunk, body.pos, 1f);
+        if (self.daddy.Consious)
+            self.grabChunk ??= CreatureBody.Nearest(self.daddy.room, body.pos, 150f, self.daddy);
     })(this);
 }
 
@@ -308,8 +320,9 @@ public class DaddyCorruption : UpdatableAndDeletable
 
         public void Update() => HookChain<On.DaddyCorruption.Bulb.orig_Update, On.DaddyCorruption.Bulb.hook_Update>.Get(static self =>
         {
-            self.eatChunk = CreatureBody.Keep(self.eatChunk, self.owner.room) ?? CreatureBody.Nearest(self.owner.room, self.pos, self.rad, null);
+            self.eatChunk = CreatureBody.Keep(self.eatChunk, self.owner.room);
             CreatureBody.Pull(self.eatChunk, self.pos, 1f);
+            self.eatChunk ??= CreatureBody.Nearest(self.owner.room, self.pos, self.rad, null);
         })(this);
     }
 }
@@ -449,9 +462,11 @@ public class TubeWorm : Creature
 
         public void Update() => HookChain<On.TubeWorm.Tongue.orig_Update, On.TubeWorm.Tongue.hook_Update>.Get(static self =>
         {
-            self.attachedChunk = self.worm.Consious ? CreatureBody.Keep(self.attachedChunk, self.worm.room) ?? CreatureBody.Nearest(self.worm.room, self.worm.mainBodyChunk.pos, 200f, self.worm) : null;
+            self.attachedChunk = self.worm.Consious ? CreatureBody.Keep(self.attachedChunk, self.worm.room) : null;
             if (self.attachedChunk != null)
                 CreatureBody.Pull(self.worm.mainBodyChunk, self.attachedChunk.pos, 1f);
+            else if (self.worm.Consious)
+                self.attachedChunk = CreatureBody.Nearest(self.worm.room, self.worm.mainBodyChunk.pos, 200f, self.worm);
         })(this);
 
         public void Release()
@@ -478,8 +493,9 @@ public class WormGrass : UpdatableAndDeletable
 
         public override void Update(bool eu) => HookChain<On.WormGrass.Worm.orig_Update, On.WormGrass.Worm.hook_Update>.Get(static (self, eu) =>
         {
-            self.attachedChunk = CreatureBody.Keep(self.attachedChunk, self.room) ?? CreatureBody.Nearest(self.room, self.pos, 30f, null);
+            self.attachedChunk = CreatureBody.Keep(self.attachedChunk, self.room);
             CreatureBody.Pull(self.attachedChunk, self.pos, 1f);
+            self.attachedChunk ??= CreatureBody.Nearest(self.room, self.pos, 30f, null);
         })(this, eu);
     }
 }
@@ -505,9 +521,10 @@ namespace MoreSlugcats
             base.Update(eu);
             for (int i = 0; i < latchOnToBodyChunks.Length; i++)
             {
-                var free = CreatureBody.Nearest(room, firstChunk.pos, 60f, null);
-                latchOnToBodyChunks[i] = CreatureBody.Keep(latchOnToBodyChunks[i], room) ?? (latchOnToBodyChunks.Contains(free) ? null : free);
+                latchOnToBodyChunks[i] = CreatureBody.Keep(latchOnToBodyChunks[i], room);
                 CreatureBody.Pull(latchOnToBodyChunks[i], firstChunk.pos, 0.5f);
+                var free = CreatureBody.Nearest(room, firstChunk.pos, 60f, null);
+                latchOnToBodyChunks[i] ??= latchOnToBodyChunks.Contains(free) ? null : free;
             }
         }
     }
@@ -531,8 +548,10 @@ namespace MoreSlugcats
             base.Update(eu);
             for (int i = 0; i < headGrabChunk.Length; i++)
             {
-                headGrabChunk[i] = Consious ? CreatureBody.Keep(headGrabChunk[i], room) ?? CreatureBody.Nearest(room, mainBodyChunk.pos, 100f, this) : null;
+                headGrabChunk[i] = Consious ? CreatureBody.Keep(headGrabChunk[i], room) : null;
                 CreatureBody.Pull(headGrabChunk[i], mainBodyChunk.pos, 0.5f);
+                if (Consious)
+                    headGrabChunk[i] ??= CreatureBody.Nearest(room, mainBodyChunk.pos, 100f, this);
             }
         }
     }

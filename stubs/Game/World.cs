@@ -11,7 +11,7 @@ using UnityEngine;
 
 public partial class RainWorld
 {
-    public Dictionary<string, FShader> Shaders = new();
+    public Dictionary<string, FShader> Shaders = new[] { "FlatLight", "Hologram" }.ToDictionary(name => name, name => FShader.CreateShader(name, Shader.Find(name)));
     public ProcessManager processManager;
     public InGameTranslator inGameTranslator = new();
     public Options options = new Options();
