@@ -245,6 +245,11 @@ namespace Example
             var leaser = game.cameras[0].spriteLeasers.FirstOrDefault(l => l.drawableObject is PlayerGraphics);
             if (leaser != null)
                 Console.WriteLine($"[State] sprites: {string.Join(" ", leaser.sprites.Where(s => s != null).Select(s => s.element.name))}");
+            var rings = room.updateList.Where(o => o.GetType().Name == "CircleSymbol").Select(o => o.GetType().GetField("count", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o));
+            Console.WriteLine($"[State] glyph rings: {string.Join(" ", rings)}");
+            var boxes = game.cameras[0].ReturnFContainer("HUD").children.OfType<FLabel>().Where(l => l.alpha > 0.1f).Select(l => l.text);
+            if (boxes.Any())
+                Console.WriteLine($"[State] warp boxes: {string.Join(", ", boxes.Select(t => t == "" ? "-" : t))}");
             var palette = game.cameras[0].paletteTexture.GetPixel(4, 0);
             Console.WriteLine($"[State] palette sample {palette.r:0.00} {palette.g:0.00} {palette.b:0.00}");
         }

@@ -11,7 +11,7 @@ using UnityEngine;
 
 public partial class RainWorld
 {
-    public Dictionary<string, FShader> Shaders = new();
+    public Dictionary<string, FShader> Shaders = new() { ["FlatLight"] = FShader.CreateShader("FlatLight", null), ["Hologram"] = FShader.CreateShader("Hologram", null) };
     public ProcessManager processManager;
     public InGameTranslator inGameTranslator = new();
     public Options options = new Options();
@@ -25,9 +25,12 @@ public partial class RainWorld
         progression = new PlayerProgression(this);
     }
 
-    public void OnModsInit() => HookChain<On.RainWorld.orig_OnModsInit, On.RainWorld.hook_OnModsInit>.Get(static self => StaticWorld.InitStaticWorld())(this);
+    public void OnModsInit() => HookChain<On.RainWorld.orig_OnModsInit, On.RainWorld.hook_OnModsInit>.Get(static self => { })(this);
 
-    public void PostModsInit() => HookChain<On.RainWorld.orig_PostModsInit, On.RainWorld.hook_PostModsInit>.Get(static self => { })(this);
+    /// <summary>
+    /// The creature templates are built after every mod's init, so the mods' hooks on it run.
+    /// </summary>
+    public void PostModsInit() => HookChain<On.RainWorld.orig_PostModsInit, On.RainWorld.hook_PostModsInit>.Get(static self => StaticWorld.InitStaticWorld())(this);
 
     public class Options
     {
