@@ -25,9 +25,12 @@ public partial class RainWorld
         progression = new PlayerProgression(this);
     }
 
-    public void OnModsInit() => HookChain<On.RainWorld.orig_OnModsInit, On.RainWorld.hook_OnModsInit>.Get(static self => StaticWorld.InitStaticWorld())(this);
+    public void OnModsInit() => HookChain<On.RainWorld.orig_OnModsInit, On.RainWorld.hook_OnModsInit>.Get(static self => { })(this);
 
-    public void PostModsInit() => HookChain<On.RainWorld.orig_PostModsInit, On.RainWorld.hook_PostModsInit>.Get(static self => { })(this);
+    /// <summary>
+    /// The creature templates are built after every mod's init, so the mods' hooks on it run.
+    /// </summary>
+    public void PostModsInit() => HookChain<On.RainWorld.orig_PostModsInit, On.RainWorld.hook_PostModsInit>.Get(static self => StaticWorld.InitStaticWorld())(this);
 
     public class Options
     {
