@@ -407,6 +407,8 @@ internal static class OracleHooks
         On.SLOracleBehaviorHasMark.MoonConversation.AddEvents += MoonConversation_AddEvents;
         IL.SSOracleBehavior.Update += SSOracleBehavior_Update;
         On.SLOracleBehaviorHasMark.InitateConversation += SLOracleBehaviorHasMark_InitateConversation;
+        foreach (var conv in new[] { OracleEnums.SLCosmosTalk, OracleEnums.SLCosmosNormalTalk, OracleEnums.SLCosmosAllCollect, OracleEnums.SLCosmosAllCollectMax })
+            AddToAutoLoadConversation(conv);
 
         Plugin.Log("Oracle Hook Loaded");
     }
@@ -506,6 +508,8 @@ internal static class OracleHooks
     private static void MoonConversation_AddEvents(On.SLOracleBehaviorHasMark.MoonConversation.orig_AddEvents orig, SLOracleBehaviorHasMark.MoonConversation self)
     {
         orig(self);
+        if (AutoConv.Contains(self.id))
+            self.LoadTextFromCustomFile(self.id.value);
     }
 }
 

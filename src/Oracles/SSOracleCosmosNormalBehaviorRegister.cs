@@ -81,8 +81,7 @@ internal class CosmosNormalBehavior : SSOracleBehavior.ConversationBehavior
             if (!con.value.Contains("Normal"))
                 owner.LockShortcuts();
             owner.InitateConversation(CosmosPlaceHolder, this);
-            // "Normal" files hold several sections marked by '^'; index -1 never matches a section
-            // number, so those files give no lines here.
+            // "Normal" files hold several sections marked by '^'; index -1 picks one at random.
             OracleHooks.LoadTextFromCustomFile(owner.conversation, con.value, (con.value.Contains("Normal")) ? '^' : (char?)null, -1);
         }
     }
