@@ -200,8 +200,15 @@ public class AbstractCreature : AbstractPhysicalObject
 
     public void Update(int time) => HookChain<On.AbstractCreature.orig_Update, On.AbstractCreature.hook_Update>.Get(static (self, time) => self.abstractAI?.Update(time))(this, time);
 
-    public override void Realize() => realizedObject ??= creatureTemplate.type == CreatureTemplate.Type.Slugcat
-        ? new Player(this, world) : new Creature(this, world);
+    /// <summary>
+    /// A creature other than the player gets a plain body of two chunks.
+    /// </summary>
+    public override void Realize()
+    {
+        if (realizedObject == null && creatureTemplate.type != CreatureTemplate.Type.Slugcat)
+            CreatureBody.Build(realizedCreature = new Creature(this, world), 2, 8f, 0.5f);
+        realizedObject ??= new Player(this, world);
+    }
 
     public void InitiateAI()
     {
