@@ -140,6 +140,7 @@ namespace Example
                     break;
                 case "mods":
                     ModManager.ActiveMods = ModManager.InstalledMods.FindAll(m => args.Contains(m.id));
+                    ModManager.MSC = args.Contains("moreslugcats");
                     new Menu.ModdingMenu().AfterModApplyingActions();
                     break;
                 case "state":
@@ -155,6 +156,7 @@ namespace Example
                     break;
                 case "menu":
                     game = null;
+                    rainWorld.progression.currentSaveState = null;
                     menu = new Menu.SlugcatSelectMenu(rainWorld.processManager);
                     break;
                 case "page":

@@ -28,21 +28,17 @@ public class SlugcatStats
         return slugcat?.value ?? "";
     }
 
-    private static readonly string[] baseStoryRegions = { "SU", "HI", "DS", "CC", "GW", "SH", "SL", "SI", "LF", "UW", "SS", "SB" };
+    private static readonly string[] baseStoryRegions = { "SU", "HI", "SL", "SS", "SB" };
 
     /// <summary>
-    /// Region codes of a character's story (the stand-in's own plain lists); others play the base regions.
+    /// Region codes of a character's story (the stand-in's own plain lists, of the regions it has world files for).
     /// </summary>
     public static string[] getSlugcatStoryRegions(SlugcatStats.Name slugcat)
     {
         if (slugcat == MoreSlugcatsEnums.SlugcatStatsName.Saint)
-            return new[] { "SU", "HI", "UG", "CC", "GW", "SI", "LF", "SB", "SL", "CL", "HR" };
-        if (slugcat == MoreSlugcatsEnums.SlugcatStatsName.Artificer)
-            return new[] { "SU", "HI", "DS", "CC", "GW", "SH", "SL", "SI", "LF", "UW", "SS", "SB", "LC", "LM", "VS", "OE" };
-        if (slugcat == MoreSlugcatsEnums.SlugcatStatsName.Rivulet || slugcat == MoreSlugcatsEnums.SlugcatStatsName.Gourmand)
-            return new[] { "SU", "HI", "DS", "CC", "GW", "SH", "SL", "SI", "LF", "UW", "SS", "SB", "VS", "OE", "MS" };
+            return new[] { "SU", "HI", "SB", "SL" };
         if (slugcat == MoreSlugcatsEnums.SlugcatStatsName.Spear)
-            return new[] { "SU", "HI", "DS", "CC", "GW", "SH", "LM", "SI", "LF", "UW", "SS", "SB", "VS", "DM" };
+            return new[] { "SU", "HI", "SS", "SB" };
         return (string[])baseStoryRegions.Clone();
     }
 

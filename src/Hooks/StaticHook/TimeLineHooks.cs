@@ -502,6 +502,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                         }
                     }
                 }
+                data.unrecognizedSaveStrings.RemoveAll(i => i.StartsWith(FEATUREKEY));
                 if (!isFind)
                     Plugin.Log("MiscEx : Can't found misc dataEx");
                 LBS.AddDefault(SSCovAllTimeLine);
