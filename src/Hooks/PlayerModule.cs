@@ -780,6 +780,8 @@ public class PlayerModule
         game.cameras[0].FireUpSinglePlayerHUD(game.AlivePlayers[0].realizedCreature as Player);
         HudHooks.gravityHud.WarpPlayer = warpPlayer;
         HudHooks.gravityHud.LightTimer = 1f;
+        // The running warp cool-down circle belonged to the old HUD, so it is shown again on the new one.
+        if (warpCircle != null) warpCircle = HudHooks.gravityHud.GetNewCircle(CircleHud.CdType.Warp);
         for (int s = 0; s < game.cameras.Length; s++)
         {
             // The map is always reset on camera 0, even while the loop runs over every camera

@@ -11,7 +11,9 @@ using UnityEngine;
 
 public partial class RainWorld
 {
-    public Dictionary<string, FShader> Shaders = new();
+    // The game's own shaders that the plug-in's effects use.
+    public Dictionary<string, FShader> Shaders = new[] { "Hologram", "FlatLight" }
+        .ToDictionary(n => n, n => FShader.CreateShader(n, Shader.Find(n)));
     public ProcessManager processManager;
     public InGameTranslator inGameTranslator = new();
     public Options options = new Options();
