@@ -89,7 +89,7 @@ public class PlayerModule
                     player.abstractCreature.world.game.cameras[0].hud.textPrompt.LoadCustomMessage("Tutorial",
                         delegate
                         {
-                            progress.spearMessage = true;
+                            progress.allCollectWithMaxKarmaMessage = true;
                             story.saveState.deathPersistentSaveData.TrySetCustomValue("Cosmospectre_Progress", progress);
                         }, true, true, '^', 4);
                 }

@@ -201,7 +201,7 @@ public class AbstractCreature : AbstractPhysicalObject
     public void Update(int time) => HookChain<On.AbstractCreature.orig_Update, On.AbstractCreature.hook_Update>.Get(static (self, time) => self.abstractAI?.Update(time))(this, time);
 
     public override void Realize() => realizedObject ??= creatureTemplate.type == CreatureTemplate.Type.Slugcat
-        ? new Player(this, world) : new Creature(this, world);
+        ? new Player(this, world) : CreatureFactory.Create(this, world);
 
     public void InitiateAI()
     {

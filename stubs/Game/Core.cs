@@ -220,11 +220,11 @@ public class PhysicalObject : UpdatableAndDeletable
 
     public virtual void PlaceInRoom(Room placeRoom)
     {
+        NewRoom(placeRoom);
         placeRoom.AddObject(this);
         var pos = placeRoom.MiddleOfTile(abstractPhysicalObject.pos.Tile);
         foreach (var chunk in bodyChunks)
             chunk.HardSetPosition(pos);
-        NewRoom(placeRoom);
     }
 
     public virtual void NewRoom(Room newRoom)
