@@ -135,10 +135,7 @@ public class Creature : PhysicalObject
     {
         inShortcut = true;
         room.game.shortcuts.SuckInCreature(this, room, room.shortcutData(entrancePos));
-        // It keeps the room it left until NewRoom places it in the next one.
-        var left = room;
-        left.RemoveObject(this);
-        room = left;
+        room.RemoveObject(this);
         foreach (var grasp in grasps.Where(g => g?.grabbed != null))
             grasp.grabbed.room?.RemoveObject(grasp.grabbed);
     }

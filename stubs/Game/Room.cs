@@ -99,8 +99,6 @@ public class Room
         }
         if (obj is IDrawable drawable)
             drawableObjects.Remove(drawable);
-        if (obj.room == this)
-            obj.room = null;
     }
 
     /// <summary>
