@@ -183,7 +183,6 @@ public class AbstractCreature : AbstractPhysicalObject
     public bool tentacleImmune;
     public int timeSpentHere;
     public int distanceToMyNode;
-    public int remainInDenCounter = -1;
 
     public AbstractCreature(World world, CreatureTemplate creatureTemplate, Creature realizedCreature, WorldCoordinate pos, EntityID ID)
         : base(world, AbstractObjectType.Creature, realizedCreature, pos, ID)
@@ -220,7 +219,6 @@ public class AbstractCreature : AbstractPhysicalObject
 
 public class AbstractCreatureAI
 {
-    public AbstractCreature parent;
     public ArtificialIntelligence RealAI;
     public WorldCoordinate destination;
     public List<WorldCoordinate> path = new();
@@ -319,7 +317,6 @@ public class HealthState : CreatureState
 public class PlayerState : CreatureState
 {
     public int playerNumber;
-    public bool isPup;
     public bool permaDead;
     public int permanentDamageTracking;
     public int foodInStomach;

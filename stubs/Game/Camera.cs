@@ -154,7 +154,6 @@ public class RoomPalette
 {
     public Texture2D texture;
     public Color blackColor = Color.black;
-    public Color fogColor = new Color(0.5f, 0.5f, 0.5f);
 
     public RoomPalette(Texture2D texture)
     {

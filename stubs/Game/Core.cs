@@ -23,11 +23,6 @@ public abstract class UpdatableAndDeletable
     {
         slatedForDeletetion = true;
     }
-
-    public void RemoveFromRoom()
-    {
-        room?.RemoveObject(this);
-    }
 }
 
 public interface IDrawable
@@ -249,8 +244,6 @@ public class PhysicalObject : UpdatableAndDeletable
         base.Destroy();
         abstractPhysicalObject?.Destroy();
     }
-
-    public void SetLocalGravity(float g) => gravity = g;
 
     public class BodyChunkConnection
     {

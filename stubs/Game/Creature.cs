@@ -17,7 +17,6 @@ public class Creature : PhysicalObject
     public WorldCoordinate? NPCTransportationDestination;
     public AbstractCreature killTag;
     public int killTagCounter;
-    public float blind;
 
     public Creature(AbstractCreature abstractCreature, World world) : base(abstractCreature)
     {
@@ -71,12 +70,6 @@ public class Creature : PhysicalObject
         grasps[grasp].grabbed.grabbedBy.Remove(grasps[grasp]);
         grasps[grasp].discontinued = true;
         grasps[grasp] = null;
-    }
-
-    public void LoseAllGrasps()
-    {
-        for (int i = 0; i < grasps.Length; i++)
-            ReleaseGrasp(i);
     }
 
     public virtual void Violence(BodyChunk source, Vector2? directionAndMomentum, BodyChunk hitChunk, PhysicalObject.Appendage.Pos hitAppendage, Creature.DamageType type, float damage, float stunBonus)
@@ -173,8 +166,6 @@ public class Creature : PhysicalObject
             this.dominance = dominance;
             this.pacifying = pacifying;
         }
-
-        public BodyChunk grabbedChunk => grabbed.bodyChunks[chunkGrabbed];
 
         public void Release()
         {

@@ -57,16 +57,10 @@ public class Player : Creature
     public int Karma => (room?.game.session ?? abstractCreature.world.game.session) is StoryGameSession story ? story.saveState.deathPersistentSaveData.karma : 0;
     public int KarmaCap => (room?.game.session ?? abstractCreature.world.game.session) is StoryGameSession story ? story.saveState.deathPersistentSaveData.karmaCap : 0;
     public bool isRivulet => slugcatStats.name == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Rivulet;
-    public PlayerGraphics playerGraphics => graphicsModule as PlayerGraphics;
 
     public void SubtractFood(int sub)
     {
         playerState.foodInStomach = Math.Max(0, playerState.foodInStomach - sub);
-    }
-
-    public void AddFood(int add)
-    {
-        playerState.foodInStomach += add;
     }
 
     public override void InitiateGraphicsModule()

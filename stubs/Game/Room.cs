@@ -47,7 +47,6 @@ public class Room
 
     public int TileWidth => abstractRoom.width;
     public int TileHeight => abstractRoom.height;
-    public float PixelWidth => TileWidth * 20f;
     public float PixelHeight => Hook.Run(typeof(Room).GetProperty(nameof(PixelHeight)).GetGetMethod(), this, static self => self.TileHeight * 20f);
 
     /// <summary>

@@ -158,8 +158,6 @@ namespace Menu
             subObjects.Add(roundedRect = new RoundedRect(menu, this, Vector2.zero, size));
             subObjects.Add(menuLabel = new MenuLabel(menu, this, displayText, Vector2.zero, size, false));
         }
-
-        public void Clicked() => menu.Singal(this, signalText);
     }
 
     /// <summary>

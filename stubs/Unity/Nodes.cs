@@ -30,14 +30,6 @@ public class FNode
 
     public void RemoveFromContainer() => container?.RemoveChild(this);
 
-    public void MoveToFront()
-    {
-        if (container == null)
-            return;
-        container.children.Remove(this);
-        container.children.Add(this);
-    }
-
     public void MoveToBack()
     {
         if (container == null)

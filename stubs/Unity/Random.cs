@@ -27,8 +27,6 @@ namespace UnityEngine
         /// <summary>An int in [min, max), or min when max is not above it.</summary>
         public static int Range(int min, int max) => max <= min ? min : min + (int)(Next() % (uint)(max - min));
 
-        public static void InitState(int seed) => current = Seeded((uint)seed);
-
         private static State Seeded(uint seed)
         {
             // Spread the seed over the four words, never all zero.
