@@ -123,8 +123,10 @@ namespace Example
                     Player.SpitUpCraftedObject();
                     break;
                 case "throw":
-                    var weapon = Player.grasps.Select(g => g?.grabbed).OfType<Weapon>().First();
+                    var hand = Array.FindIndex(Player.grasps, g => g?.grabbed is Weapon);
+                    var weapon = (Weapon)Player.grasps[hand].grabbed;
                     var target = Nearest<Creature>();
+                    Player.ReleaseGrasp(hand);
                     weapon.thrownBy = Player;
                     Console.WriteLine($"[Host] hit: {weapon.HitSomething(new SharedPhysics.CollisionResult(target, target.mainBodyChunk, null, true, target.mainBodyChunk.pos), false)}");
                     break;
