@@ -136,9 +136,9 @@ namespace TheCosmospectre.Tests
                 SwitchTo("TheCosmospectre");
                 var page = Host.menu.slugcatPages.OfType<SlugcatSelectMenu.SlugcatPageContinue>().Single(p => p.slugcatNumber == Plugin.TheCosmospectre);
                 HostRun.Play("signal OPEN_TIMELINE");
-                Assert.Equal("The Survivor", Button.menuLabel.text);
+                Assert.Equal("White", Button.menuLabel.text);
                 Assert.Equal("TIME WARP", Host.menu.startButton.menuLabel.text);
-                Assert.Equal("Shoreline - Cycle 5", page.regionLabel.text);
+                Assert.Equal("Lake Shore - Cycle 5", page.regionLabel.text);
 
                 var order = Host.menu.slugcatColorOrder;
                 for (int i = order.IndexOf(MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Spear); i > 0; i--)
@@ -146,13 +146,13 @@ namespace TheCosmospectre.Tests
                 HostRun.Play("frames 10");
                 Assert.Equal("Spear", Button.menuLabel.text);
                 Assert.Equal("UNSTABLE WARP", Host.menu.startButton.menuLabel.text);
-                Assert.DoesNotContain("Shoreline", page.regionLabel.text);
+                Assert.DoesNotContain("Lake Shore", page.regionLabel.text);
                 Assert.EndsWith(" - Cycle 5", page.regionLabel.text);
 
                 HostRun.Play("signal OPEN_TIMELINE", "signal OPEN_TIMELINE");
                 Assert.Equal("TheCosmospectre", Button.menuLabel.text);
                 Assert.Equal("CONTINUE", Host.menu.startButton.menuLabel.text);
-                Assert.Equal("Shoreline - Cycle 5", page.regionLabel.text);
+                Assert.Equal("Lake Shore - Cycle 5", page.regionLabel.text);
 
                 // The menu reopens on the time line saved last, not on the one shown last.
                 GameIn("Saint");

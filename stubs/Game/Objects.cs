@@ -8,8 +8,6 @@ using UnityEngine;
 public class SoundID : ExtEnum<SoundID>
 {
     public static readonly SoundID Bomb_Explode = new("Bomb_Explode", true);
-    public static readonly SoundID Spear_Stick_In_Creature = new("Spear_Stick_In_Creature", true);
-    public static readonly SoundID Rock_Hit_Creature = new("Rock_Hit_Creature", true);
 
     public SoundID(string value, bool register = false) : base(value, register)
     {
@@ -212,7 +210,6 @@ public class Spear : Weapon
             return base.HitSomething(result, eu);
         var chunk = result.chunk ?? creature.mainBodyChunk;
         creature.Violence(firstChunk, firstChunk.vel * firstChunk.mass, chunk, result.onAppendagePos, Creature.DamageType.Stab, spearDamageBonus, 20f);
-        room?.PlaySound(SoundID.Spear_Stick_In_Creature, firstChunk);
         stuckInObject = creature;
         stuckInChunk = chunk;
         mode = Weapon.Mode.StuckInCreature;
@@ -273,10 +270,7 @@ public class Rock : Weapon
     public override bool HitSomething(SharedPhysics.CollisionResult result, bool eu)
     {
         if (result.obj is Creature creature)
-        {
             creature.Violence(firstChunk, firstChunk.vel * firstChunk.mass, result.chunk ?? creature.mainBodyChunk, result.onAppendagePos, Creature.DamageType.Blunt, 0.01f, 45f);
-            room?.PlaySound(SoundID.Rock_Hit_Creature, firstChunk);
-        }
         return base.HitSomething(result, eu);
     }
 }

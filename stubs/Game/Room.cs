@@ -175,8 +175,6 @@ public class Room
 
     public void PlaySound(SoundID soundId, Vector2 pos) => PlaySound(soundId, pos, 1f, 1f);
 
-    public void PlaySound(SoundID soundId, BodyChunk chunk) => PlaySound(soundId, chunk.pos, 1f, 1f);
-
     public void InGameNoise(Noise.InGameNoise noise)
     {
     }

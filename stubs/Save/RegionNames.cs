@@ -3,9 +3,9 @@ public partial class Region
 {
     private static readonly System.Collections.Generic.Dictionary<string, string> fullNames = new()
     {
-        ["SU"] = "Outskirts", ["HI"] = "Industrial Complex", ["DS"] = "Drainage System", ["CC"] = "Chimney Canopy",
-        ["GW"] = "Garbage Wastes", ["SH"] = "Shaded Citadel", ["SL"] = "Shoreline", ["SI"] = "Sky Islands",
-        ["LF"] = "Farm Arrays", ["UW"] = "The Exterior", ["SS"] = "Five Pebbles", ["SB"] = "Subterranean",
+        ["SU"] = "Green Edge", ["HI"] = "Iron Works", ["DS"] = "Deep Drains", ["CC"] = "High Chimneys",
+        ["GW"] = "Scrap Flats", ["SH"] = "Dark Town", ["SL"] = "Lake Shore", ["SI"] = "Cloud Isles",
+        ["LF"] = "Low Fields", ["UW"] = "Outer Wall", ["SS"] = "Core Works", ["SB"] = "Under Caves",
     };
 
     /// <summary>

@@ -15,18 +15,9 @@ public class SlugcatStats
     }
 
     /// <summary>
-    /// The name shown in menus: the base characters' titles, otherwise the name itself.
+    /// The name shown in menus: the character's name itself.
     /// </summary>
-    public static string getSlugcatName(SlugcatStats.Name slugcat)
-    {
-        if (slugcat == Name.White)
-            return "The Survivor";
-        if (slugcat == Name.Yellow)
-            return "The Monk";
-        if (slugcat == Name.Red)
-            return "The Hunter";
-        return slugcat?.value ?? "";
-    }
+    public static string getSlugcatName(SlugcatStats.Name slugcat) => slugcat?.value ?? "";
 
     private static readonly string[] baseStoryRegions = { "SU", "HI", "SL", "SS", "SB" };
 
