@@ -361,14 +361,12 @@ public class CreatureTemplate
     {
         public static readonly Type Slugcat = new("Slugcat", true);
         public static readonly Type GreenLizard = new("GreenLizard", true);
-        public static readonly Type PinkLizard = new("PinkLizard", true);
         public static readonly Type RedLizard = new("RedLizard", true);
         public static readonly Type DaddyLongLegs = new("DaddyLongLegs", true);
         public static readonly Type Centipede = new("Centipede", true);
         public static readonly Type BigEel = new("BigEel", true);
         public static readonly Type Deer = new("Deer", true);
         public static readonly Type Overseer = new("Overseer", true);
-        public static readonly Type Fly = new("Fly", true);
 
         public Type(string value, bool register = false) : base(value, register)
         {
@@ -388,7 +386,7 @@ public static class StaticWorld
         creatureTemplates = CreatureTemplate.Type.values.entries.Select(name =>
         {
             var type = new CreatureTemplate.Type(name);
-            float resistance = type == CreatureTemplate.Type.GreenLizard || type == CreatureTemplate.Type.PinkLizard || type == CreatureTemplate.Type.RedLizard ? 3f
+            float resistance = type == CreatureTemplate.Type.GreenLizard || type == CreatureTemplate.Type.RedLizard ? 3f
                 : type == CreatureTemplate.Type.DaddyLongLegs ? 8f : type == CreatureTemplate.Type.Centipede ? 2f : 1f;
             var template = new CreatureTemplate(type, type != CreatureTemplate.Type.Slugcat, resistance) { meatPoints = 3 };
             return template;
