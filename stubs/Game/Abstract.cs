@@ -62,15 +62,10 @@ public class AbstractWorldEntity
     public World world;
     public WorldCoordinate pos;
     public EntityID ID;
-    public bool slatedForDeletion;
 
     public AbstractRoom Room => world.GetAbstractRoom(pos.room);
 
-    public virtual void Destroy()
-    {
-        slatedForDeletion = true;
-        Room?.RemoveEntity(this);
-    }
+    public virtual void Destroy() => Room?.RemoveEntity(this);
 }
 
 public class AbstractPhysicalObject : AbstractWorldEntity
@@ -159,14 +154,6 @@ public class AbstractPhysicalObject : AbstractWorldEntity
         public AbstractPhysicalObject A;
         public AbstractPhysicalObject B;
 
-        public AbstractObjectStick(AbstractPhysicalObject A, AbstractPhysicalObject B)
-        {
-            this.A = A;
-            this.B = B;
-            A.stuckObjects.Add(this);
-            B.stuckObjects.Add(this);
-        }
-
         public void Deactivate()
         {
             A.stuckObjects.Remove(this);
@@ -247,7 +234,6 @@ public class OverseerAbstractAI : AbstractCreatureAI
 
 public class ArtificialIntelligence
 {
-    public Creature creature;
     public PathFinder pathFinder;
 
     public virtual void Update() => HookChain<On.ArtificialIntelligence.orig_Update, On.ArtificialIntelligence.hook_Update>.Get(static self => { })(this);
@@ -269,13 +255,11 @@ public static class QuickConnectivity
 
 public class CreatureState
 {
-    public AbstractCreature creature;
     public bool alive = true;
     public int meatLeft;
 
     public CreatureState(AbstractCreature creature)
     {
-        this.creature = creature;
     }
 
     public bool dead => !alive;
@@ -342,7 +326,6 @@ public class PlayerState : CreatureState
 public class CreatureTemplate
 {
     public CreatureTemplate.Type type;
-    public string name;
     public bool AI;
     public int meatPoints;
     public float baseDamageResistance = 1f;
@@ -352,7 +335,6 @@ public class CreatureTemplate
     public CreatureTemplate(CreatureTemplate.Type type, bool AI, float baseDamageResistance)
     {
         this.type = type;
-        name = type.value;
         this.AI = AI;
         this.baseDamageResistance = baseDamageResistance;
     }

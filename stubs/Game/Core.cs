@@ -116,7 +116,6 @@ public class BodyChunk
     public int index;
     public Vector2 pos;
     public Vector2 lastPos;
-    public Vector2 lastLastPos;
     public Vector2 vel;
     public float rad;
     public float mass;
@@ -126,7 +125,7 @@ public class BodyChunk
     {
         this.owner = owner;
         this.index = index;
-        this.pos = lastPos = lastLastPos = pos;
+        this.pos = lastPos = pos;
         this.rad = rad;
         this.mass = mass;
     }
@@ -136,7 +135,6 @@ public class BodyChunk
     /// </summary>
     public void Update()
     {
-        lastLastPos = lastPos;
         lastPos = pos;
         var room = owner.room;
         contactPoint = new IntVector2(0, 0);
@@ -167,7 +165,7 @@ public class BodyChunk
 
     public void HardSetPosition(Vector2 newPos)
     {
-        pos = lastPos = lastLastPos = newPos;
+        pos = lastPos = newPos;
         vel = Vector2.zero;
     }
 }

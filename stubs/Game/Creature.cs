@@ -76,7 +76,7 @@ public class Creature : PhysicalObject
         => HookChain<On.Creature.orig_Violence, On.Creature.hook_Violence>.Get(static (self, source, dir, hitChunk, hitAppendage, type, damage, stunBonus) => self.ViolenceBody(source, dir, type, damage, stunBonus))(this, source, directionAndMomentum, hitChunk, hitAppendage, type, damage, stunBonus);
 
     /// <summary>
-    /// Damage is divided by the template's resistance to its type; a health state at or below 0 dies.
+    /// Damage is divided by the template's base resistance; a health state at or below 0 dies.
     /// </summary>
     private void ViolenceBody(BodyChunk source, Vector2? directionAndMomentum, Creature.DamageType type, float damage, float stunBonus)
     {
@@ -84,8 +84,7 @@ public class Creature : PhysicalObject
             SetKillTag(killer.abstractCreature);
         if (directionAndMomentum.HasValue && mainBodyChunk != null)
             mainBodyChunk.vel += directionAndMomentum.Value / Mathf.Max(1f, mainBodyChunk.mass * 10f);
-        float resistance = type.Index >= 0 && Template.damageRestistances[type.Index, 0] > 0f ? Template.damageRestistances[type.Index, 0] : 1f;
-        damage /= Template.baseDamageResistance * resistance;
+        damage /= Template.baseDamageResistance;
         Stun((int)(damage * 30f + stunBonus));
         if (State is HealthState health)
         {
@@ -149,7 +148,6 @@ public class Creature : PhysicalObject
     {
         public Creature grabber;
         public PhysicalObject grabbed;
-        public int graspUsed;
         public int chunkGrabbed;
         public Creature.Grasp.Shareability shareability;
         public float dominance;
@@ -160,23 +158,17 @@ public class Creature : PhysicalObject
         {
             this.grabber = grabber;
             this.grabbed = grabbed;
-            this.graspUsed = graspUsed;
             this.chunkGrabbed = chunkGrabbed;
             this.shareability = shareability;
             this.dominance = dominance;
             this.pacifying = pacifying;
         }
 
-        public void Release()
-        {
-            grabber.ReleaseGrasp(graspUsed);
-        }
 
         public class Shareability : ExtEnum<Shareability>
         {
             public static readonly Shareability CanOnlyShareWithNonExclusive = new("CanOnlyShareWithNonExclusive", true);
             public static readonly Shareability CanNotShare = new("CanNotShare", true);
-            public static readonly Shareability NonExclusive = new("NonExclusive", true);
 
             public Shareability(string value, bool register = false) : base(value, register)
             {
@@ -188,9 +180,7 @@ public class Creature : PhysicalObject
     {
         public static readonly DamageType Blunt = new("Blunt", true);
         public static readonly DamageType Stab = new("Stab", true);
-        public static readonly DamageType Bite = new("Bite", true);
         public static readonly DamageType Explosion = new("Explosion", true);
-        public static readonly DamageType Electric = new("Electric", true);
 
         public DamageType(string value, bool register = false) : base(value, register)
         {

@@ -24,10 +24,6 @@ public static class CreatureFactory
             return new BigEel(ac, world);
         if (type == CreatureTemplate.Type.Deer)
             return new Deer(ac, world);
-        if (type.value == "TubeWorm")
-            return new TubeWorm(ac, world);
-        if (type.value == "Inspector")
-            return new MoreSlugcats.Inspector(ac, world);
         var creature = new Creature(ac, world);
         CreatureBody.Build(creature, 1, 10f, 1f);
         return creature;
@@ -286,44 +282,17 @@ public class DaddyTentacle
 }
 
 /// <summary>
-/// The long legs' growth on a room's walls: bulbs that catch live creatures that touch them.
+/// The long legs' growth on a room's walls. Nothing here makes one; its bulb's update is an endpoint the plug-in hooks.
 /// </summary>
 public class DaddyCorruption : UpdatableAndDeletable
 {
-    public List<DaddyCorruption.Bulb> bulbs = new();
-
-    public DaddyCorruption(Room room)
-    {
-        this.room = room;
-    }
-
-    public override void Update(bool eu)
-    {
-        base.Update(eu);
-        foreach (var bulb in bulbs)
-            bulb.Update();
-    }
-
     public class Bulb
     {
         public DaddyCorruption owner;
-        public Vector2 pos;
         public float rad;
         public BodyChunk eatChunk;
 
-        public Bulb(DaddyCorruption owner, Vector2 pos, float rad)
-        {
-            this.owner = owner;
-            this.pos = pos;
-            this.rad = rad;
-        }
-
-        public void Update() => HookChain<On.DaddyCorruption.Bulb.orig_Update, On.DaddyCorruption.Bulb.hook_Update>.Get(static self =>
-        {
-            self.eatChunk = CreatureBody.Keep(self.eatChunk, self.owner.room);
-            CreatureBody.Pull(self.eatChunk, self.pos, 1f);
-            self.eatChunk ??= CreatureBody.Nearest(self.owner.room, self.pos, self.rad, null);
-        })(this);
+        public void Update() => HookChain<On.DaddyCorruption.Bulb.orig_Update, On.DaddyCorruption.Bulb.hook_Update>.Get(static self => { })(this);
     }
 }
 
@@ -352,122 +321,43 @@ public class Deer : Creature
 }
 
 /// <summary>
-/// A plant that lets out bees at creatures near it.
+/// A plant that lets out bees. Nothing here makes a plant or a bee; their methods are endpoints the plug-in hooks.
 /// </summary>
 public class SporePlant : PhysicalObject
 {
     public SporePlant(AbstractPhysicalObject abstractPhysicalObject, World world) : base(abstractPhysicalObject)
     {
-        bodyChunks = new[] { new BodyChunk(this, 0, Vector2.zero, 5f, 0.1f) };
     }
 
-    /// <summary>
-    /// Hunts the nearest live creature's chunk within 300 and, when it reaches it, becomes a bee attached there.
-    /// </summary>
     public class Bee : CosmeticSprite
     {
-        public BodyChunk huntChunk;
+        public bool HuntChunkIfPossible(BodyChunk potentialHuntChunk) => HookChain<On.SporePlant.Bee.orig_HuntChunkIfPossible, On.SporePlant.Bee.hook_HuntChunkIfPossible>.Get(static (self, chunk) => true)(this, potentialHuntChunk);
 
-        public Bee(Vector2 pos)
-        {
-            this.pos = lastPos = pos;
-        }
-
-        public override void Update(bool eu)
-        {
-            base.Update(eu);
-            if (CreatureBody.Keep(huntChunk, room) == null)
-            {
-                huntChunk = null;
-                if (CreatureBody.Nearest(room, pos, 300f, null) is BodyChunk prey)
-                    HuntChunkIfPossible(prey);
-            }
-            if (huntChunk == null)
-                return;
-            vel = Custom.DirVec(pos, huntChunk.pos) * 6f;
-            if (Vector2.Distance(pos, huntChunk.pos) < huntChunk.rad + 5f)
-                Attach(huntChunk);
-        }
-
-        public bool HuntChunkIfPossible(BodyChunk potentialHuntChunk) => HookChain<On.SporePlant.Bee.orig_HuntChunkIfPossible, On.SporePlant.Bee.hook_HuntChunkIfPossible>.Get(static (self, chunk) =>
-        {
-            if (!(chunk.owner is Creature { dead: false }))
-                return false;
-            self.huntChunk = chunk;
-            return true;
-        })(this, potentialHuntChunk);
-
-        public void Attach(BodyChunk chunk) => HookChain<On.SporePlant.Bee.orig_Attach, On.SporePlant.Bee.hook_Attach>.Get(static (self, chunk) =>
-        {
-            self.room.AddObject(new SporePlant.AttachedBee(chunk));
-            self.Destroy();
-        })(this, chunk);
+        public void Attach(BodyChunk chunk) => HookChain<On.SporePlant.Bee.orig_Attach, On.SporePlant.Bee.hook_Attach>.Get(static (self, chunk) => { })(this, chunk);
     }
 
-    /// <summary>
-    /// Sits on its chunk and stings it every 20 frames; it falls off after 80.
-    /// </summary>
     public class AttachedBee : UpdatableAndDeletable
     {
         public BodyChunk attachedChunk;
-        private int life;
 
-        public AttachedBee(BodyChunk attachedChunk)
-        {
-            this.attachedChunk = attachedChunk;
-        }
-
-        public override void Update(bool eu) => HookChain<On.SporePlant.AttachedBee.orig_Update, On.SporePlant.AttachedBee.hook_Update>.Get(static (self, eu) =>
-        {
-            if (CreatureBody.Keep(self.attachedChunk, self.room) == null || ++self.life > 80)
-            {
-                self.Destroy();
-                return;
-            }
-            if (self.life % 20 == 0 && self.attachedChunk.owner is Creature creature)
-                creature.Violence(null, null, self.attachedChunk, null, Creature.DamageType.Stab, 0.05f, 5f);
-        })(this, eu);
+        public override void Update(bool eu) => HookChain<On.SporePlant.AttachedBee.orig_Update, On.SporePlant.AttachedBee.hook_Update>.Get(static (self, eu) => { })(this, eu);
     }
 }
 
 /// <summary>
-/// Its tongue sticks to a live creature's chunk within 200 and pulls the worm there.
+/// Nothing here makes a worm; its tongue's update is an endpoint the plug-in hooks.
 /// </summary>
 public class TubeWorm : Creature
 {
-    public TubeWorm.Tongue[] tongues;
-
     public TubeWorm(AbstractCreature abstractCreature, World world) : base(abstractCreature, world)
     {
-        CreatureBody.Build(this, 2, 5f, 0.1f);
-        tongues = new[] { new TubeWorm.Tongue(this) };
-    }
-
-    public override void Update(bool eu)
-    {
-        base.Update(eu);
-        foreach (var tongue in tongues)
-            tongue.Update();
     }
 
     public class Tongue
     {
-        public TubeWorm worm;
         public BodyChunk attachedChunk;
 
-        public Tongue(TubeWorm worm)
-        {
-            this.worm = worm;
-        }
-
-        public void Update() => HookChain<On.TubeWorm.Tongue.orig_Update, On.TubeWorm.Tongue.hook_Update>.Get(static self =>
-        {
-            self.attachedChunk = self.worm.Consious ? CreatureBody.Keep(self.attachedChunk, self.worm.room) : null;
-            if (self.attachedChunk != null)
-                CreatureBody.Pull(self.worm.mainBodyChunk, self.attachedChunk.pos, 1f);
-            else if (self.worm.Consious)
-                self.attachedChunk = CreatureBody.Nearest(self.worm.room, self.worm.mainBodyChunk.pos, 200f, self.worm);
-        })(this);
+        public void Update() => HookChain<On.TubeWorm.Tongue.orig_Update, On.TubeWorm.Tongue.hook_Update>.Get(static self => { })(this);
 
         public void Release()
         {
@@ -478,32 +368,18 @@ public class TubeWorm : Creature
 
 public class WormGrass : UpdatableAndDeletable
 {
-    /// <summary>
-    /// A worm rooted at its position: it catches a live creature's chunk within 30 and drags it down.
-    /// </summary>
     public class Worm : UpdatableAndDeletable
     {
-        public Vector2 pos;
         public BodyChunk attachedChunk;
 
-        public Worm(Vector2 pos)
-        {
-            this.pos = pos;
-        }
-
-        public override void Update(bool eu) => HookChain<On.WormGrass.Worm.orig_Update, On.WormGrass.Worm.hook_Update>.Get(static (self, eu) =>
-        {
-            self.attachedChunk = CreatureBody.Keep(self.attachedChunk, self.room);
-            CreatureBody.Pull(self.attachedChunk, self.pos, 1f);
-            self.attachedChunk ??= CreatureBody.Nearest(self.room, self.pos, 30f, null);
-        })(this, eu);
+        public override void Update(bool eu) => HookChain<On.WormGrass.Worm.orig_Update, On.WormGrass.Worm.hook_Update>.Get(static (self, eu) => { })(this, eu);
     }
 }
 
 namespace MoreSlugcats
 {
     /// <summary>
-    /// Latches onto up to four live creatures' chunks within 60 and holds them to itself.
+    /// Nothing here makes one; its update is an endpoint the plug-in hooks.
     /// </summary>
     public class BigJellyFish : PhysicalObject
     {
@@ -511,26 +387,15 @@ namespace MoreSlugcats
 
         public BigJellyFish(AbstractPhysicalObject abstractPhysicalObject, World world) : base(abstractPhysicalObject)
         {
-            bodyChunks = new[] { new BodyChunk(this, 0, Vector2.zero, 20f, 1f) };
         }
 
         public override void Update(bool eu) => HookChain<On.MoreSlugcats.BigJellyFish.orig_Update, On.MoreSlugcats.BigJellyFish.hook_Update>.Get(static (self, eu) => self.JellyUpdate(eu))(this, eu);
 
-        private void JellyUpdate(bool eu)
-        {
-            base.Update(eu);
-            for (int i = 0; i < latchOnToBodyChunks.Length; i++)
-            {
-                latchOnToBodyChunks[i] = CreatureBody.Keep(latchOnToBodyChunks[i], room);
-                CreatureBody.Pull(latchOnToBodyChunks[i], firstChunk.pos, 0.5f);
-                var free = CreatureBody.Nearest(room, firstChunk.pos, 60f, null);
-                latchOnToBodyChunks[i] ??= latchOnToBodyChunks.Contains(free) ? null : free;
-            }
-        }
+        private void JellyUpdate(bool eu) => base.Update(eu);
     }
 
     /// <summary>
-    /// Its two heads grab live creatures' chunks within 100 and hold them.
+    /// Nothing here makes one; its update is an endpoint the plug-in hooks.
     /// </summary>
     public class Inspector : Creature
     {
@@ -538,22 +403,11 @@ namespace MoreSlugcats
 
         public Inspector(AbstractCreature abstractCreature, World world) : base(abstractCreature, world)
         {
-            CreatureBody.Build(this, 1, 15f, 1f);
         }
 
         public override void Update(bool eu) => HookChain<On.MoreSlugcats.Inspector.orig_Update, On.MoreSlugcats.Inspector.hook_Update>.Get(static (self, eu) => self.InspectorUpdate(eu))(this, eu);
 
-        private void InspectorUpdate(bool eu)
-        {
-            base.Update(eu);
-            for (int i = 0; i < headGrabChunk.Length; i++)
-            {
-                headGrabChunk[i] = Consious ? CreatureBody.Keep(headGrabChunk[i], room) : null;
-                CreatureBody.Pull(headGrabChunk[i], mainBodyChunk.pos, 0.5f);
-                if (Consious)
-                    headGrabChunk[i] ??= CreatureBody.Nearest(room, mainBodyChunk.pos, 100f, this);
-            }
-        }
+        private void InspectorUpdate(bool eu) => base.Update(eu);
     }
 }
 

@@ -22,7 +22,6 @@ public static class SharedPhysics
         public BodyChunk chunk;
         public PhysicalObject.Appendage.Pos onAppendagePos;
         public bool hitSomething;
-        public Vector2 collisionPoint;
 
         public CollisionResult(PhysicalObject obj, BodyChunk chunk, PhysicalObject.Appendage.Pos onAppendagePos, bool hitSomething, Vector2 collisionPoint)
         {
@@ -30,7 +29,6 @@ public static class SharedPhysics
             this.chunk = chunk;
             this.onAppendagePos = onAppendagePos;
             this.hitSomething = hitSomething;
-            this.collisionPoint = collisionPoint;
         }
     }
 }
@@ -161,7 +159,6 @@ public class Weapon : PhysicalObject, IDrawable
         public static readonly Mode Free = new("Free", true);
         public static readonly Mode Thrown = new("Thrown", true);
         public static readonly Mode StuckInCreature = new("StuckInCreature", true);
-        public static readonly Mode StuckInWall = new("StuckInWall", true);
         public static readonly Mode Carried = new("Carried", true);
 
         public Mode(string value, bool register = false) : base(value, register)
@@ -220,40 +217,14 @@ public class Spear : Weapon
 
 public class AbstractSpear : AbstractPhysicalObject
 {
-    public bool explosive;
-    public bool electric;
     public int electricCharge;
-    public float hue;
     public bool needle;
 
     public AbstractSpear(World world, Spear realizedObject, WorldCoordinate pos, EntityID ID, bool explosive)
         : base(world, AbstractObjectType.Spear, realizedObject, pos, ID)
     {
         HookChain<On.AbstractSpear.orig_ctor_World_Spear_WorldCoordinate_EntityID_bool, On.AbstractSpear.hook_ctor_World_Spear_WorldCoordinate_EntityID_bool>
-            .Get(static (self, world, realized, pos, ID, explosive) => self.explosive = explosive)(this, world, realizedObject, pos, ID, explosive);
-    }
-
-    public AbstractSpear(World world, Spear realizedObject, WorldCoordinate pos, EntityID ID, bool explosive, bool electric)
-        : base(world, AbstractObjectType.Spear, realizedObject, pos, ID)
-    {
-        HookChain<On.AbstractSpear.orig_ctor_World_Spear_WorldCoordinate_EntityID_bool_bool, On.AbstractSpear.hook_ctor_World_Spear_WorldCoordinate_EntityID_bool_bool>
-            .Get(static (self, world, realized, pos, ID, explosive, electric) =>
-            {
-                self.explosive = explosive;
-                self.electric = electric;
-                self.electricCharge = electric ? 3 : 0;
-            })(this, world, realizedObject, pos, ID, explosive, electric);
-    }
-
-    public AbstractSpear(World world, Spear realizedObject, WorldCoordinate pos, EntityID ID, bool explosive, float hue)
-        : base(world, AbstractObjectType.Spear, realizedObject, pos, ID)
-    {
-        HookChain<On.AbstractSpear.orig_ctor_World_Spear_WorldCoordinate_EntityID_bool_float, On.AbstractSpear.hook_ctor_World_Spear_WorldCoordinate_EntityID_bool_float>
-            .Get(static (self, world, realized, pos, ID, explosive, hue) =>
-            {
-                self.explosive = explosive;
-                self.hue = hue;
-            })(this, world, realizedObject, pos, ID, explosive, hue);
+            .Get(static (self, world, realized, pos, ID, explosive) => { })(this, world, realizedObject, pos, ID, explosive);
     }
 }
 
@@ -342,7 +313,6 @@ public class BubbleGrass : PhysicalObject
 {
     public BubbleGrass(AbstractPhysicalObject abstractPhysicalObject, World world) : base(abstractPhysicalObject)
     {
-        bodyChunks = new[] { new BodyChunk(this, 0, Vector2.zero, 5f, 0.1f) };
     }
 }
 
@@ -409,14 +379,12 @@ namespace MoreSlugcats
 
         public void Explode() => HookChain<On.MoreSlugcats.SingularityBomb.orig_Explode, On.MoreSlugcats.SingularityBomb.hook_Explode>.Get(static self => self.ExplodeBody())(this);
 
+        /// <summary>
+        /// A plain blast where it is, then it is gone.
+        /// </summary>
         private void ExplodeBody()
         {
-            var pos = firstChunk.pos;
-            room.AddObject(new SingularityBomb.SparkFlash(pos, 300f, explodeColor));
-            room.AddObject(new Explosion(room, this, pos, 7, 450f, 6.2f, 10f, 280f, 0.25f, thrownBy, 0.3f, 160f, 1f));
-            room.AddObject(new ShockWave(pos, 350f, 0.485f, 300, true));
-            room.PlaySound(SoundID.Bomb_Explode, pos, 1f, 1f);
-            CreateFear();
+            room.AddObject(new Explosion(room, this, firstChunk.pos, 7, 450f, 6.2f, 10f, 280f, 0.25f, thrownBy, 0.3f, 160f, 1f));
             Destroy();
         }
 
@@ -461,17 +429,9 @@ namespace MoreSlugcats
         {
         }
 
-        public void Recharge()
-        {
-            abstractSpear.electricCharge = 3;
-            room?.AddObject(new Spark(firstChunk.pos, Custom.RNV() * 10f, new Color(0.7f, 0.7f, 1f), null, 10, 20));
-        }
+        public void Recharge() => abstractSpear.electricCharge = 3;
 
-        public void ExplosiveShortCircuit()
-        {
-            abstractSpear.electricCharge = 0;
-            room?.AddObject(new Explosion.ExplosionLight(firstChunk.pos, 200f, 1f, 4, new Color(0.7f, 0.7f, 1f)));
-        }
+        public void ExplosiveShortCircuit() => abstractSpear.electricCharge = 0;
     }
 }
 
