@@ -27,13 +27,11 @@ public class BackgroundScene : UpdatableAndDeletable
     /// </summary>
     public class BackgroundSceneElement : UpdatableAndDeletable, IDrawable
     {
-        public BackgroundScene scene;
         public Vector2 pos;
         public float depth;
 
         public BackgroundSceneElement(BackgroundScene scene, Vector2 pos, float depth)
         {
-            this.scene = scene;
             this.pos = pos;
             this.depth = depth;
         }
@@ -115,7 +113,6 @@ public class BackgroundScene : UpdatableAndDeletable
 /// </summary>
 public class AboveCloudsView : BackgroundScene
 {
-    public RoomSettings.RoomEffect effect;
     public BackgroundScene.Simple2DBackgroundIllustration nightSky;
 
     public AboveCloudsView(Room room, RoomSettings.RoomEffect effect) : base(room)
@@ -125,8 +122,8 @@ public class AboveCloudsView : BackgroundScene
 
     private void Build(RoomSettings.RoomEffect effect)
     {
-        this.effect = effect;
-        nightSky = new BackgroundScene.Simple2DBackgroundIllustration(this, "AboveCloudsNightSky", new Vector2(683f, 384f));
+        nightSky
+ = new BackgroundScene.Simple2DBackgroundIllustration(this, "AboveCloudsNightSky", new Vector2(683f, 384f));
         AddElement(nightSky);
         for (int i = 0; i < 3; i++)
             AddElement(new AboveCloudsView.DistantBuilding(this, new Vector2(300f + 400f * i, 300f), 10f + 5f * i));

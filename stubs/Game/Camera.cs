@@ -9,7 +9,6 @@ using UnityEngine;
 public class RoomCamera
 {
     public RainWorldGame game;
-    public int cameraNumber;
     public Room room;
     public AbstractCreature followAbstractCreature;
     public HUD.HUD hud;
@@ -29,7 +28,6 @@ public class RoomCamera
     public RoomCamera(RainWorldGame game, int cameraNumber)
     {
         this.game = game;
-        this.cameraNumber = cameraNumber;
         foreach (var name in new[] { "Shadows", "BackgroundShortcuts", "Background", "Midground", "Items", "Foreground", "ForegroundLights", "Shortcuts", "Water", "GrabShaders", "Bloom", "HUD", "HUD2" })
             containers[name] = new FContainer();
         for (int x = 0; x < 32; x++)
@@ -152,13 +150,12 @@ public class RoomCamera
 
 public class RoomPalette
 {
-    public Texture2D texture;
     public Color blackColor = Color.black;
 
     public RoomPalette(Texture2D texture)
     {
-        this.texture = texture;
     }
+
 }
 
 public class VirtualMicrophone

@@ -267,23 +267,17 @@ public class PlayerGraphics : GraphicsModule
 
 public class BodyPart
 {
-    public GraphicsModule owner;
     public Vector2 pos;
     public Vector2 lastPos;
     public Vector2 vel;
     public float rad;
-
-    public BodyPart(GraphicsModule owner)
-    {
-        this.owner = owner;
-    }
 }
 
 public class TailSegment : BodyPart
 {
     public float stretched = 1f;
 
-    public TailSegment(GraphicsModule ow, float rd, float cnRd, TailSegment cnSeg, float sfFric, float aFric, float affectPrevious, bool pullInPreviousPosition) : base(ow)
+    public TailSegment(GraphicsModule ow, float rd, float cnRd, TailSegment cnSeg, float sfFric, float aFric, float affectPrevious, bool pullInPreviousPosition)
     {
         rad = rd;
     }
@@ -293,15 +287,9 @@ public class Limb : BodyPart
 {
     public Limb.Mode mode;
 
-    public Limb(GraphicsModule owner) : base(owner)
-    {
-    }
-
     public enum Mode
     {
-        HuntRelativePosition,
-        HuntAbsolutePosition,
-        Retracted,
         Dangle
     }
+
 }

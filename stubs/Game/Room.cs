@@ -185,8 +185,6 @@ public class Room
 
     public class Tile
     {
-        public int X;
-        public int Y;
         public Room.Tile.TerrainType Terrain;
         public bool verticalBeam;
         public bool horizontalBeam;
@@ -196,9 +194,8 @@ public class Room
 
         public Tile(int x, int y, Room.Tile.TerrainType tType, bool vBeam, bool hBeam, bool wbhnd, int sc, int wtr)
         {
-            X = x;
-            Y = y;
             Terrain = tType;
+
             verticalBeam = vBeam;
             horizontalBeam = hBeam;
             wallbehind = wbhnd;
@@ -256,7 +253,6 @@ public struct ShortcutData
         RoomExit,
         CreatureHole,
         NPCTransportation,
-        RegionTransportation,
         DeadEnd
     }
 }
@@ -265,40 +261,25 @@ public static class Noise
 {
     public struct InGameNoise
     {
-        public Vector2 pos;
-        public float strength;
-        public UpdatableAndDeletable sourceObject;
-        public float interesting;
-
         public InGameNoise(Vector2 pos, float strength, UpdatableAndDeletable sourceObject, float interesting)
         {
-            this.pos = pos;
-            this.strength = strength;
-            this.sourceObject = sourceObject;
-            this.interesting = interesting;
         }
     }
 }
 
 public class RoomSettings
 {
-    public string name;
     public RoomRain.DangerType DangerType = RoomRain.DangerType.Rain;
 
     public RoomSettings(string name, Region region, bool template, bool firstTemplate, SlugcatStats.Name playerChar)
     {
-        HookChain<On.RoomSettings.orig_ctor, On.RoomSettings.hook_ctor>.Get(static (self, name, region, template, firstTemplate, playerChar) => self.name = name)(this, name, region, template, firstTemplate, playerChar);
+        HookChain<On.RoomSettings.orig_ctor, On.RoomSettings.hook_ctor>.Get(static (self, name, region, template, firstTemplate, playerChar) => { })(this, name, region, template, firstTemplate, playerChar);
     }
 
     public class RoomEffect
     {
-        public RoomSettings.RoomEffect.Type type;
-        public float amount;
-
         public RoomEffect(RoomSettings.RoomEffect.Type type, float amount, bool inherited)
         {
-            this.type = type;
-            this.amount = amount;
         }
 
         public class Type : ExtEnum<Type>

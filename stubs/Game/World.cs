@@ -43,7 +43,6 @@ public partial class ProcessManager
 {
     public RainWorld rainWorld;
     public MainLoopProcess currentMainLoop;
-    public ProcessManager.ProcessID requestedProcess;
     public SlideShow.SlideShowID nextSlideshow;
 
     public ProcessManager(RainWorld rainWorld)
@@ -53,7 +52,6 @@ public partial class ProcessManager
 
     public void RequestMainProcessSwitch(ProcessManager.ProcessID ID, float fadeOutSeconds)
     {
-        requestedProcess = ID;
         Debug.Log($"[Game] main process switch to {ID}");
     }
 }
@@ -70,11 +68,8 @@ public class MainLoopProcess
 
 public class GameSession
 {
-    public RainWorldGame game;
-
     public GameSession(RainWorldGame game)
     {
-        this.game = game;
     }
 }
 
@@ -170,7 +165,6 @@ public class RainWorldGame : MainLoopProcess
         player.RealizeInRoom();
         roomRealizer = new RoomRealizer(player, world);
     }
-
 
     public World world => overWorld.activeWorld;
     public bool IsArenaSession => session is ArenaGameSession;
@@ -302,8 +296,6 @@ public class World
     public AbstractRoom GetAbstractRoom(string room) => abstractRooms.FirstOrDefault(r => r.name == room);
 
     public AbstractRoom GetAbstractRoom(int room) => abstractRooms.FirstOrDefault(r => r.index == room);
-
-    public AbstractRoom GetAbstractRoom(WorldCoordinate coord) => GetAbstractRoom(coord.room);
 }
 
 public class RoomPreparer
@@ -319,14 +311,13 @@ public class WorldLoader
 {
     public RainWorldGame game;
     public World world;
-    public SlugcatStats.Name playerCharacter;
     private readonly string worldName;
 
     public WorldLoader(RainWorldGame game, SlugcatStats.Name playerCharacter, bool singleRoomWorld, string worldName, Region region)
     {
         this.game = game;
-        this.playerCharacter = playerCharacter;
-        this.worldName = worldName;
+        this.worldName
+ = worldName;
         world = new World(game, region, worldName);
     }
 

@@ -11,7 +11,6 @@ namespace MonoMod.Cil
     public enum MoveType
     {
         Before,
-        AfterLabel,
         After
     }
 

@@ -2,6 +2,6 @@
 public enum FLabelAlignment
 {
     Center,
-    Left,
-    Right
+    Left
+
 }

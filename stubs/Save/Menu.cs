@@ -9,7 +9,6 @@ public partial class ProcessManager
 {
     public class ProcessID : ExtEnum<ProcessID>
     {
-        public static readonly ProcessID MainMenu = new("MainMenu", true);
         public static readonly ProcessID SlugcatSelect = new("SlugcatSelect", true);
         public static readonly ProcessID Game = new("Game", true);
         public static readonly ProcessID SlideShow = new("SlideShow", true);
