@@ -50,11 +50,8 @@ public class SLOracleBehaviorHasMark : SLOracleBehavior
 
     public class MoonConversation : Conversation
     {
-        public MiscItemType describeItem;
-
         public MoonConversation(ID id, SLOracleBehaviorHasMark owner, MiscItemType describeItem) : base(owner, id, owner.dialogBox)
         {
-            this.describeItem = describeItem;
             AddEvents();
         }
 

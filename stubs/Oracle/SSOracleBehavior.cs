@@ -159,21 +159,15 @@ public class SSOracleBehavior : OracleBehavior
 
     public class ConversationBehavior : SubBehavior
     {
-        public Conversation.ID convoID;
-
         public ConversationBehavior(SSOracleBehavior owner, SubBehavID ID, Conversation.ID convoID) : base(owner, ID)
         {
-            this.convoID = convoID;
         }
     }
 
     public class PebblesConversation : Conversation
     {
-        public ConversationBehavior convBehav;
-
         public PebblesConversation(SSOracleBehavior owner, ConversationBehavior convBehav, ID id, HUD.DialogBox dialogBox) : base(owner, id, dialogBox)
         {
-            this.convBehav = convBehav;
             AddEvents();
         }
 

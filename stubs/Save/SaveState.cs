@@ -44,7 +44,6 @@ public partial class RainWorld
 public class SaveState
 {
     public SlugcatStats.Name saveStateNumber;
-    public PlayerProgression progression;
     public string denPosition = "SU_S01";
     public int cycleNumber;
     public int food;
@@ -74,7 +73,6 @@ public class SaveState
     private void Ctor(SlugcatStats.Name saveStateNumber, PlayerProgression progression)
     {
         this.saveStateNumber = saveStateNumber;
-        this.progression = progression;
         deathPersistentSaveData = new DeathPersistentSaveData(saveStateNumber);
         miscWorldSaveData = new MiscWorldSaveData(saveStateNumber);
     }
@@ -205,14 +203,11 @@ public class MiscWorldSaveData
 /// </summary>
 public class SLOrcacleState
 {
-    public SlugcatStats.Name saveStateNumber;
-    public bool isDebugState;
     public int playerEncounters;
     public int playerEncountersWithMark;
 
     public SLOrcacleState(bool isDebugState, SlugcatStats.Name saveStateNumber)
     {
-        this.isDebugState = isDebugState;
         ForceResetState(saveStateNumber);
     }
 
@@ -221,7 +216,6 @@ public class SLOrcacleState
     /// </summary>
     public void ForceResetState(SlugcatStats.Name saveStateNumber) => HookChain<On.SLOrcacleState.orig_ForceResetState, On.SLOrcacleState.hook_ForceResetState>.Get(static (self, number) =>
     {
-        self.saveStateNumber = number;
         self.playerEncounters = 0;
         self.playerEncountersWithMark = 0;
     })(this, saveStateNumber);
@@ -256,7 +250,6 @@ public class GhostWorldPresence
 /// </summary>
 public class DeathPersistentSaveData
 {
-    public SlugcatStats.Name saveStateNumber;
     public int karma;
     public int karmaCap = 4;
     public bool altEnding;
@@ -266,7 +259,6 @@ public class DeathPersistentSaveData
 
     public DeathPersistentSaveData(SlugcatStats.Name saveStateNumber)
     {
-        this.saveStateNumber = saveStateNumber;
     }
 
     public string SaveToString()
@@ -316,7 +308,6 @@ public class DeathPersistentSaveData
 /// </summary>
 public class RegionState
 {
-    public SaveState saveState;
     public World world;
     public string regionName;
     public List<string> savedPopulation = new();
@@ -337,8 +328,8 @@ public class RegionState
     /// </summary>
     private void Ctor(SaveState saveState, World world)
     {
-        this.saveState = saveState;
         this.world = world;
+
         regionName = world.name;
         if (saveState == null)
             return;
@@ -403,32 +394,12 @@ public class RegionState
 }
 
 /// <summary>
-/// How the creature communities feel about the player.
+/// How the creature communities feel about the player. Nothing here makes one; its default
+/// alignments are an endpoint the plug-in hooks.
 /// </summary>
 public class CreatureCommunities
 {
-    private readonly Dictionary<string, float> playerOpinions = new();
-
-    /// <summary>
-    /// Loads the save's opinions, or the character's defaults when the save has none.
-    /// </summary>
-    public CreatureCommunities(SaveState saveState)
-    {
-        if (saveState.creatureCommunitiesString == null)
-            LoadDefaultCommunityAlignments(saveState.saveStateNumber);
-        else
-            foreach (var pair in SaveText.List(saveState.creatureCommunitiesString, ",").Select(i => i.Split(':')))
-                playerOpinions[pair[0]] = float.Parse(pair[1], System.Globalization.CultureInfo.InvariantCulture);
-    }
-
-    public void LoadDefaultCommunityAlignments(SlugcatStats.Name saveStateNumber) => HookChain<On.CreatureCommunities.orig_LoadDefaultCommunityAlignments, On.CreatureCommunities.hook_LoadDefaultCommunityAlignments>.Get(static (self, number) =>
-    {
-        self.playerOpinions["Scavengers"] = number == SlugcatStats.Name.Red ? -0.5f : 0f;
-        self.playerOpinions["Lizards"] = 0f;
-        Debug.Log($"[Communities] default alignments of {number}");
-    })(this, saveStateNumber);
-
-    public override string ToString() => string.Join(",", playerOpinions.Select(i => i.Key + ":" + i.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+    public void LoadDefaultCommunityAlignments(SlugcatStats.Name saveStateNumber) => HookChain<On.CreatureCommunities.orig_LoadDefaultCommunityAlignments, On.CreatureCommunities.hook_LoadDefaultCommunityAlignments>.Get(static (self, number) => { })(this, saveStateNumber);
 }
 
 /// <summary>
@@ -436,14 +407,13 @@ public class CreatureCommunities
 /// </summary>
 public class PlayerProgression
 {
-    public RainWorld rainWorld;
     public SaveState currentSaveState;
     private readonly Dictionary<string, string> saveStrings = new();
 
     public PlayerProgression(RainWorld rainWorld)
     {
-        this.rainWorld = rainWorld;
     }
+
 
     public string[] GetProgLinesFromMemory() => saveStrings.Values.Select(i => "SAVE STATE<progDivB>" + i).ToArray();
 

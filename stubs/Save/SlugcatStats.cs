@@ -5,13 +5,12 @@ using MoreSlugcats;
 public class SlugcatStats
 {
     public SlugcatStats.Name name;
-    public bool malnourished;
     public float generalVisibilityBonus;
 
     public SlugcatStats(SlugcatStats.Name slugcat, bool malnourished)
     {
         name = slugcat;
-        this.malnourished = malnourished;
+
     }
 
     /// <summary>
