@@ -19,8 +19,6 @@ namespace RWCustom
 
         public static IntVector2 FromVector2(Vector2 vec) => new IntVector2((int)vec.x, (int)vec.y);
 
-        public static IntVector2 operator +(IntVector2 a, IntVector2 b) => new IntVector2(a.x + b.x, a.y + b.y);
-
         public static IntVector2 operator -(IntVector2 a, IntVector2 b) => new IntVector2(a.x - b.x, a.y - b.y);
 
         public static bool operator ==(IntVector2 a, IntVector2 b) => a.x == b.x && a.y == b.y;

@@ -8,7 +8,6 @@ public class ExtEnumType
 {
     public readonly List<string> entries = new();
 
-    public int Count => entries.Count;
 }
 
 /// <summary>

@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public class Texture
     {
-        public string name = "";
         public int width;
-        public int height;
     }
 
     public class Texture2D : Texture
@@ -19,7 +17,6 @@ namespace UnityEngine
         public Texture2D(int width, int height)
         {
             this.width = width;
-            this.height = height;
             pixels = new Color[width * height];
         }
 
@@ -33,20 +30,17 @@ namespace UnityEngine
 
     public class Shader
     {
-        public string name;
-
-        private Shader(string name) => this.name = name;
-
-        /// <summary>The engine's shader of that name; here a new shader that only holds it.</summary>
-        public static Shader Find(string name) => new(name);
+        /// <summary>The engine's shader of that name; here a new, empty shader.</summary>
+        public static Shader Find(string name) => new();
     }
 
     public class Material
     {
-        public Shader shader;
         private readonly Dictionary<string, object> values = new();
 
-        public Material(Shader shader) => this.shader = shader;
+        public Material(Shader shader)
+        {
+        }
 
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetColor(string name, Color value) => values[name] = value;
@@ -57,24 +51,21 @@ namespace UnityEngine
 
     public class AssetBundle
     {
-        private readonly byte[] data;
-
-        private AssetBundle(byte[] data) => this.data = data;
-
         public static AssetBundle LoadFromFile(string path)
         {
             if (!File.Exists(path))
                 throw new FileNotFoundException("Asset bundle not found: " + path, path);
-            return new AssetBundle(File.ReadAllBytes(path));
+            return new AssetBundle();
         }
 
-        /// <summary>A new shader or texture named <paramref name="name"/>; the bundle holds no real assets.</summary>
+        /// <summary>A new shader or texture for <paramref name="name"/>; the bundle holds no real assets.</summary>
         public T LoadAsset<T>(string name) where T : class
         {
             if (typeof(T) == typeof(Shader))
                 return Shader.Find(name) as T;
             if (typeof(T) == typeof(Texture2D))
-                return new Texture2D(1, 1) { name = name } as T;
+                return new Texture2D(1, 1) as T;
+
             throw new ArgumentException("The stand-in bundle has no assets of type " + typeof(T).Name);
         }
     }

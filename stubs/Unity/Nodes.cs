@@ -125,12 +125,10 @@ public class FSprite : FNode
 
 public class FLabel : FNode
 {
-    public string fontName;
     public string text;
 
     public FLabel(string fontName, string text)
     {
-        this.fontName = fontName;
         this.text = text;
     }
 }
@@ -151,17 +149,14 @@ public class TriangleMesh : FSprite
         }
     }
 
-    public Triangle[] triangles;
     public Vector2[] vertices;
     public Vector2[] UVvertices;
     public Color[] verticeColors;
-    public bool customColor;
 
     public TriangleMesh(string elementName, Triangle[] triangles, bool customColor, bool atlasedImage = false) : base(elementName)
     {
-        this.triangles = triangles;
-        this.customColor = customColor;
-        int count = 0;
+        int count
+ = 0;
         foreach (var t in triangles)
             count = Mathf.Max(count, Mathf.Max(t.a, Mathf.Max(t.b, t.c)) + 1);
         vertices = new Vector2[count];
