@@ -6,12 +6,10 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID;
-
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
         }
+
     }
 
     public class BaseUnityPlugin

@@ -106,20 +106,14 @@ namespace HUD
 
     public class Map : HudPart
     {
-        public Map.MapData mapData;
-
         public Map(HUD hud, Map.MapData mapData) : base(hud)
         {
-            this.mapData = mapData;
         }
 
         public class MapData
         {
-            public World world;
-
             public MapData(World world, RainWorld rainWorld)
             {
-                this.world = world;
             }
         }
     }
@@ -165,16 +159,13 @@ namespace HUD
             public string text;
             public int wait;
             public int time;
-            public bool darken;
-            public bool hideHud;
 
             public Message(string text, int wait, int time, bool darken, bool hideHud)
             {
                 this.text = text;
                 this.wait = wait;
                 this.time = time;
-                this.darken = darken;
-                this.hideHud = hideHud;
+
             }
         }
     }

@@ -41,12 +41,12 @@ public abstract class ConfigurableBase
 public class Configurable<T> : ConfigurableBase
 {
     public T Value;
-    public readonly T defaultValue;
 
     public Configurable(string key, T defaultValue, ConfigAcceptableBase acceptable)
     {
         this.key = key;
-        this.defaultValue = Value = defaultValue;
+        Value = defaultValue;
+
         info = new ConfigurableInfo { acceptable = acceptable };
     }
 

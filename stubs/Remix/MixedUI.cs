@@ -8,13 +8,12 @@ namespace Menu.Remix.MixedUI
 
     public class UIelement
     {
-        public Vector2 pos, size;
+        public Vector2 size;
 
         public bool Hidden { get; private set; }
 
         public UIelement(Vector2 pos, Vector2 size)
         {
-            this.pos = pos;
             this.size = size;
         }
 
@@ -56,11 +55,7 @@ namespace Menu.Remix.MixedUI
             _value = config.ValueString;
         }
 
-        public virtual string value
-        {
-            get => _value;
-            set => _value = value;
-        }
+        public virtual string value => _value;
 
         public override string ToString() => $"{base.ToString()} {cfgEntry.key}={value}";
     }
@@ -83,14 +78,10 @@ namespace Menu.Remix.MixedUI
 
     public class OpScrollBox : UIelement
     {
-        public float contentSize;
-        public bool horizontal;
         public readonly List<UIelement> items = new();
 
         public OpScrollBox(Vector2 pos, Vector2 size, float contentSize, bool horizontal = false) : base(pos, size)
         {
-            this.contentSize = contentSize;
-            this.horizontal = horizontal;
         }
 
         public void AddItems(params UIelement[] elements) => items.AddRange(elements);
@@ -105,16 +96,12 @@ namespace Menu.Remix.MixedUI
     public class OpLabel : UIelement
     {
         public string text;
-        public FLabelAlignment alignment;
-        public bool bigText;
         public Color color = Color.white;
 
         public OpLabel(Vector2 pos, Vector2 size, string text, FLabelAlignment alignment, bool bigText = false)
             : base(pos, size)
         {
             this.text = text;
-            this.alignment = alignment;
-            this.bigText = bigText;
         }
 
         public override string ToString() => $"{base.ToString()} \"{text}\"";
@@ -122,22 +109,16 @@ namespace Menu.Remix.MixedUI
 
     public class OpRect : UIelement
     {
-        public float alpha;
-
         public OpRect(Vector2 pos, Vector2 size, float alpha) : base(pos, size)
         {
-            this.alpha = alpha;
         }
     }
 
     public class OpKeyBinder : UIconfig
     {
-        public bool collisionCheck;
-
         public OpKeyBinder(Configurable<KeyCode> config, Vector2 pos, Vector2 size, bool collisionCheck)
             : base(config, pos, size)
         {
-            this.collisionCheck = collisionCheck;
         }
     }
 
@@ -196,7 +177,6 @@ namespace Menu.Remix.MixedUI
     public class OpHoldButton : UIfocusable
     {
         public string text;
-        public float fillTime;
         public Color colorEdge = Color.white;
 
         public event OnSignalHandler OnPressDone;
@@ -204,7 +184,7 @@ namespace Menu.Remix.MixedUI
         public OpHoldButton(Vector2 pos, Vector2 size, string displayText, float fillTime) : base(pos, size)
         {
             text = displayText;
-            this.fillTime = fillTime;
+
         }
 
         /// <summary>

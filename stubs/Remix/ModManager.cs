@@ -33,12 +33,13 @@ public static class ModManager
 
     public class Mod
     {
-        public string id, name, path;
+        public string id, path;
 
         internal static Mod Read(string folder)
         {
             var info = JObject.Parse(File.ReadAllText(Path.Combine(folder, "modinfo.json")));
-            return new Mod { id = (string)info["id"], name = (string)info["name"], path = folder };
+            return new Mod { id = (string)info["id"], path = folder };
+
         }
     }
 }

@@ -26,12 +26,10 @@ namespace Menu
     /// </summary>
     public class Menu : MainLoopProcess
     {
-        public ProcessManager.ProcessID ID;
         public List<Page> pages = new();
 
         public Menu(ProcessManager manager, ProcessManager.ProcessID ID) : base(manager)
         {
-            this.ID = ID;
         }
 
         public string Translate(string text) => manager.rainWorld.inGameTranslator.Translate(text);
@@ -50,13 +48,11 @@ namespace Menu
     public class MenuObject
     {
         public Menu menu;
-        public MenuObject owner;
         public List<MenuObject> subObjects = new();
 
         public MenuObject(Menu menu, MenuObject owner)
         {
             this.menu = menu;
-            this.owner = owner;
         }
 
         public virtual void Update()
@@ -76,23 +72,15 @@ namespace Menu
 
     public class PositionedMenuObject : MenuObject
     {
-        public Vector2 pos;
-
         public PositionedMenuObject(Menu menu, MenuObject owner, Vector2 pos) : base(menu, owner)
         {
-            this.pos = pos;
         }
     }
 
     public class Page : MenuObject
     {
-        public string name;
-        public int index;
-
         public Page(Menu menu, MenuObject owner, string name, int index) : base(menu, owner)
         {
-            this.name = name;
-            this.index = index;
         }
     }
 
@@ -102,11 +90,9 @@ namespace Menu
     public class MenuLabel : PositionedMenuObject
     {
         public FLabel label;
-        public Vector2 size;
 
         public MenuLabel(Menu menu, MenuObject owner, string text, Vector2 pos, Vector2 size, bool bigText) : base(menu, owner, pos)
         {
-            this.size = size;
             label = new FLabel(bigText ? "DisplayFont" : "font", null);
             this.text = text;
         }
@@ -131,12 +117,10 @@ namespace Menu
 
     public class RoundedRect : PositionedMenuObject
     {
-        public Vector2 size;
         public Color borderColor = Color.white;
 
         public RoundedRect(Menu menu, MenuObject owner, Vector2 pos, Vector2 size) : base(menu, owner, pos)
         {
-            this.size = size;
         }
     }
 
@@ -146,14 +130,12 @@ namespace Menu
     public class SimpleButton : PositionedMenuObject
     {
         public string signalText;
-        public Vector2 size;
         public MenuLabel menuLabel;
         public RoundedRect roundedRect;
 
         public SimpleButton(Menu menu, MenuObject owner, string displayText, string singalText, Vector2 pos, Vector2 size) : base(menu, owner, pos)
         {
             signalText = singalText;
-            this.size = size;
             subObjects.Add(roundedRect = new RoundedRect(menu, this, Vector2.zero, size));
             subObjects.Add(menuLabel = new MenuLabel(menu, this, displayText, Vector2.zero, size, false));
         }
@@ -164,31 +146,26 @@ namespace Menu
     /// </summary>
     public class HoldButton : PositionedMenuObject
     {
-        public string signalText;
         public float fillTime;
         public bool warningMode;
         public MenuLabel menuLabel;
 
         public HoldButton(Menu menu, MenuObject owner, string displayText, string singalText, Vector2 pos, float fillTime) : base(menu, owner, pos)
         {
-            signalText = singalText;
             this.fillTime = fillTime;
             subObjects.Add(menuLabel = new MenuLabel(menu, this, displayText, Vector2.zero, new Vector2(110f, 30f), true));
         }
 
         /// <summary>
-        /// Whether it is being held (the host sets it).
+        /// Whether it is being held; nothing here holds it.
         /// </summary>
-        public bool FillingUp { get; set; }
+        public bool FillingUp { get; }
     }
 
     public class MenuScene : PositionedMenuObject
     {
-        public MenuScene.SceneID sceneID;
-
         public MenuScene(Menu menu, MenuObject owner, MenuScene.SceneID sceneID) : base(menu, owner, Vector2.zero)
         {
-            this.sceneID = sceneID;
         }
 
         public class SceneID : ExtEnum<SceneID>
@@ -319,8 +296,7 @@ namespace Menu
             if (progression.currentSaveState is SaveState state && state.saveStateNumber == slugcat)
                 return new SaveGameData
                 {
-                    shelterName = state.denPosition, cycle = state.cycleNumber, food = state.food, karma = state.deathPersistentSaveData.karma,
-                    karmaCap = state.deathPersistentSaveData.karmaCap, gameTimeAlive = state.totTime, gameTimeDead = state.deathTime,
+                    shelterName = state.denPosition, cycle = state.cycleNumber, gameTimeAlive = state.totTime, gameTimeDead = state.deathTime,
                     altEnding = state.deathPersistentSaveData.altEnding
                 };
             foreach (var line in progression.GetProgLinesFromMemory())
@@ -330,15 +306,14 @@ namespace Menu
                     continue;
                 var found = SaveStateMiner.Mine(manager.rainWorld, parts[1], new List<SaveStateMiner.Target>
                 {
-                    new("DENPOS", "<svB>", "<svA>", 20), new("CYCLENUM", "<svB>", "<svA>", 50), new("FOOD", "<svB>", "<svA>", 20),
-                    new("TOTTIME", "<svB>", "<svA>", 50), new("DEATHTIME", "<svB>", "<svA>", 50),
-                    new("KARMA", "<dpB>", "<dpA>", 5), new("KARMACAP", "<dpB>", "<dpA>", 5)
+                    new("DENPOS", "<svB>", "<svA>", 20), new("CYCLENUM", "<svB>", "<svA>", 50),
+                    new("TOTTIME", "<svB>", "<svA>", 50), new("DEATHTIME", "<svB>", "<svA>", 50)
                 }).ToDictionary(i => i.name, i => i.data);
                 int Number(string name) => found.TryGetValue(name, out var text) && int.TryParse(text, out int n) ? n : 0;
                 return new SaveGameData
                 {
-                    shelterName = found.TryGetValue("DENPOS", out var den) ? den : "", cycle = Number("CYCLENUM"), food = Number("FOOD"),
-                    karma = Number("KARMA"), karmaCap = Number("KARMACAP"), gameTimeAlive = Number("TOTTIME"), gameTimeDead = Number("DEATHTIME"),
+                    shelterName = found.TryGetValue("DENPOS", out var den) ? den : "", cycle = Number("CYCLENUM"),
+                    gameTimeAlive = Number("TOTTIME"), gameTimeDead = Number("DEATHTIME"),
                     altEnding = parts[1].Contains("<dpA>ALTENDING<dpA>")
                 };
             }
@@ -349,10 +324,8 @@ namespace Menu
         {
             public string shelterName;
             public int cycle;
-            public int food;
-            public int karma;
-            public int karmaCap;
             public int gameTimeAlive;
+
             public int gameTimeDead;
             public bool altEnding;
         }
@@ -387,7 +360,9 @@ namespace Menu
             public void AddAltEndingImage() => HookChain<On.Menu.SlugcatSelectMenu.SlugcatPage.orig_AddAltEndingImage, On.Menu.SlugcatSelectMenu.SlugcatPage.hook_AddAltEndingImage>.Get(static self =>
             {
                 self.imagePos = new Vector2(683f, 484f);
-                self.subObjects.Add(self.slugcatImage = new InteractiveMenuScene(self.menu, self, new MenuScene.SceneID("AltEnd_" + self.slugcatNumber)));
+                self.subObjects
+
+.Add(self.slugcatImage = new InteractiveMenuScene(self.menu, self, new MenuScene.SceneID("AltEnd_" + self.slugcatNumber)));
             })(this);
         }
 

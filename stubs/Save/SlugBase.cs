@@ -9,12 +9,11 @@ using Newtonsoft.Json.Linq;
 namespace SlugBase
 {
     /// <summary>
-    /// A character defined by a JSON file in a mod's "slugbase" folder: its id, display name and features.
+    /// A character defined by a JSON file in a mod's "slugbase" folder: its id and features.
     /// </summary>
     public class SlugBaseCharacter
     {
         public SlugcatStats.Name Name;
-        public string DisplayName;
         internal JObject features;
 
         /// <summary>
@@ -28,7 +27,6 @@ namespace SlugBase
             .Select(json => new SlugBaseCharacter
             {
                 Name = new SlugcatStats.Name((string)json["id"], true),
-                DisplayName = (string)json["name"] ?? (string)json["id"],
                 features = json["features"] as JObject ?? new JObject()
             })
             .ToList();
