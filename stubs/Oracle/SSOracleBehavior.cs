@@ -9,8 +9,8 @@ using MonoMod.RuntimeDetour;
 /// </summary>
 public class SSOracleBehavior : OracleBehavior
 {
-    public Action action = Action.General_Idle;
-    public Action afterGiveMarkAction = Action.General_Idle;
+    public Action action = Action.Idle;
+    public Action afterGiveMarkAction = Action.Idle;
     public int inActionCounter;
     public int timeSinceSeenPlayer = -1;
     public float getToWorking;
@@ -99,7 +99,7 @@ public class SSOracleBehavior : OracleBehavior
 
     public class Action : ExtEnum<Action>
     {
-        public static readonly Action General_Idle = new("General_Idle", true);
+        public static readonly Action Idle = new("Idle", true);
         public static readonly Action General_GiveMark = new("General_GiveMark", true);
 
         public Action(string value, bool register = false) : base(value, register)

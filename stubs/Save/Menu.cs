@@ -142,7 +142,8 @@ namespace Menu
     }
 
     /// <summary>
-    /// A button that sends its signal after being held for its fill time.
+    /// A button a player holds for its fill time to send its signal; here the host sends the signal.
+
     /// </summary>
     public class HoldButton : PositionedMenuObject
     {
@@ -232,8 +233,10 @@ namespace Menu
         private void Ctor(ProcessManager manager)
         {
             slugcatColorOrder.AddRange(new[] { SlugcatStats.Name.White, SlugcatStats.Name.Yellow, SlugcatStats.Name.Red });
+
             if (ModManager.MSC)
-                slugcatColorOrder.AddRange(new[] { MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Gourmand, MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer,
+                slugcatColorOrder.AddRange(new[] { MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer,
+
                     MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Rivulet, MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Spear, MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint });
             slugcatColorOrder.AddRange(SlugBase.SlugBaseCharacter.All().Select(i => i.Name).Where(i => !slugcatColorOrder.Contains(i)));
             pages.Add(new Page(this, null, "main", 0));

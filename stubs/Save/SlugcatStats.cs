@@ -10,8 +10,8 @@ public class SlugcatStats
     public SlugcatStats(SlugcatStats.Name slugcat, bool malnourished)
     {
         name = slugcat;
-
     }
+
 
     /// <summary>
     /// The name shown in menus: the character's name itself.
@@ -38,6 +38,7 @@ public class SlugcatStats
         public static readonly Name Yellow = new("Yellow", true);
         public static readonly Name Red = new("Red", true);
 
+
         public Name(string value, bool register = false) : base(value, register)
         {
         }
@@ -50,7 +51,6 @@ namespace MoreSlugcats
     {
         public class SlugcatStatsName
         {
-            public static readonly SlugcatStats.Name Gourmand = new("Gourmand", true);
             public static readonly SlugcatStats.Name Artificer = new("Artificer", true);
             public static readonly SlugcatStats.Name Rivulet = new("Rivulet", true);
             public static readonly SlugcatStats.Name Spear = new("Spear", true);
