@@ -12,8 +12,7 @@ public interface IReactToExplosions
 }
 
 /// <summary>
-/// On its first update it pushes every object's chunks within its radius away (less with distance)
-/// and hurts and stuns the creatures; it lasts its life time.
+/// Holds its values and lasts its life time; what a blast does is up to the explosion the plug-in derives from it.
 /// </summary>
 public class Explosion : UpdatableAndDeletable
 {
@@ -54,29 +53,10 @@ public class Explosion : UpdatableAndDeletable
     public override void Update(bool eu)
     {
         base.Update(eu);
-        if (!explosionReactorsNotified)
-        {
-            explosionReactorsNotified = true;
-            foreach (var reactor in room.updateList.OfType<IReactToExplosions>().ToList())
-                reactor.Explosion(this);
-            foreach (var obj in room.physicalObjects.SelectMany(list => list).Where(o => o != sourceObject).ToList())
-                foreach (var chunk in obj.bodyChunks)
-                {
-                    float falloff = Mathf.InverseLerp(rad, rad * 0.25f, Vector2.Distance(pos, chunk.pos));
-                    if (falloff <= 0f)
-                        continue;
-                    chunk.vel += PushAngle(pos, chunk.pos) * (force / chunk.mass) * falloff;
-                    if (obj is Creature creature && chunk.index == 0)
-                    {
-                        if (killTagHolder != null && creature != killTagHolder)
-                            creature.SetKillTag(killTagHolder.abstractCreature);
-                        creature.Violence(null, null, chunk, null, Creature.DamageType.Explosion, falloff * damage * (creature == killTagHolder ? killTagHolderDmgFactor : 1f), falloff * stun + minStun);
-                    }
-                }
-        }
         if (++frame > lifeTime)
             Destroy();
     }
+
 
     /// <summary>
     /// A light that flashes up and fades out over its life time.
