@@ -36,6 +36,9 @@ namespace TheCosmospectre.Tests
                 HostRun.Play("frames 400");
                 Assert.Equal(1f, HostRun.Player.room.gravity);
                 Assert.False(Module.customGravityEnable);
+                // The reset runs once: drips come back 600 frames after it.
+                HostRun.Play("frames 620");
+                Assert.False(Module.DisableDrip());
             }
             finally
             {

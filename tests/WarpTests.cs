@@ -82,6 +82,13 @@ namespace TheCosmospectre.Tests
             Assert.DoesNotContain("Warp Target", output);
             output = Play(Press("A", "x=1", "y=1", "x=-1"), "frames 20");
             Assert.Contains("Warp Target 1, Room:SU_A01", output);
+
+            // Dying during the effect cancels it and gives the player its gravity back.
+            Assert.Equal(0.05f, HostRun.Player.gravity);
+            HostRun.Player.Die();
+            Play("frames 2");
+            Assert.False(InRoom("WarpEffect"));
+            Assert.Equal(0.9f, HostRun.Player.gravity);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ internal class WarpEffect : CosmeticSprite
         doWarpAction = doWarp;
         this.owner = owner;
         this.room = room;
-        // Low gravity during the effect; it is set back to 0.9 only when the warp fires.
+        // Low gravity during the effect; it is set back to 0.9 when the warp fires or is cancelled.
         owner.gravity = 0.05f;
         originPos = owner.firstChunk.pos;
         lastPos = pos = owner.DangerPos;
@@ -131,7 +131,11 @@ internal class WarpEffect : CosmeticSprite
         effect.pos = pos - new Vector2(5f, 0f);
         // Losing consciousness cancels the effect without warping.
         if (!owner.Consious)
+        {
+            owner.gravity = 0.9f;
             Destroy();
+            return;
+        }
 
         if (counter <= 80)
         {

@@ -188,7 +188,7 @@ public class PlayerModule
         }
         if(player.controller is OutroController outro && outro.GetGravity().Item1)
         {
-            if (!customGravityEnable)
+            if (customGravityEnable)
             {
                 ResetGravity(player);
             }
@@ -221,6 +221,7 @@ public class PlayerModule
             && player.room != null)
         {
             customGravityEnable = false;
+            gravityCounter = 0;
             ResetGravity(player);
         }
     }
@@ -710,9 +711,9 @@ public class PlayerModule
                         {
                             num2++;
                         }
-                        if (num2 > 1)
+                        if (num2 > 1 && allConnectedObjects[l].realizedObject == abstractRoom.realizedRoom.updateList[m])
                         {
-                            abstractRoom.realizedRoom.updateList.RemoveAt(m);
+                            abstractRoom.realizedRoom.updateList.RemoveAt(m--);
                         }
                     }
                 }
