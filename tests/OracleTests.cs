@@ -60,6 +60,11 @@ namespace TheCosmospectre.Tests
             var save = Host.game.GetStorySession.saveState;
             Assert.True(save.deathPersistentSaveData.theMark);
             Assert.Equal(1, save.miscWorldSaveData.SSaiConversationsHad);
+
+            // With every region gathered there is no region left to name.
+            output = HostRun.Play("save karma=3 collect=" + string.Join(",", Plugin.AllCollectRegion), "game SS_AI 10 5", "frames 600");
+            Assert.DoesNotContain("[Host] error", output);
+            Assert.Contains("There are 0 regions", output);
         }
 
         [Fact]
@@ -82,6 +87,7 @@ namespace TheCosmospectre.Tests
         {
             var conv = NewConversation();
             Assert.Equal("{Nope} then 14", Hooks.GetMethod("ReplaceText").Invoke(null, [conv, "{Nope} then {CollectRM}"]));
+            Assert.Equal("", Hooks.GetMethod("ReplaceText").Invoke(null, [conv, ""]));
         }
 
         [Fact]

@@ -318,9 +318,8 @@ internal static class OracleHooks
             // Known ones are replaced in place and the scan restarts from searchFrom. This means a
             // replacement that itself contains a registered placeholder would loop forever.
             var start = orig.IndexOf('{', searchFrom);
-            // When there is no '{', searching from the last character still returns -1 or the last
-            // '}'. Either way start == -1 stops the loop.
-            var end = orig.IndexOf('}', start == -1 ? orig.Length - 1 : start);
+            // When there is no '{', end is -1 too and the loop stops, even for an empty text.
+            var end = start == -1 ? -1 : orig.IndexOf('}', start);
             if (end == -1 || start == -1) break;
             var des = orig[start..(end + 1)];
             if (RegistReplace.ContainsKey(des))
@@ -480,7 +479,8 @@ internal static class OracleHooks
             var c = new ILCursor(il);
             // Finds where vanilla checks the story character against Artificer and then loads
             // local 10. The delegate takes the bool on the stack plus the behavior. For this
-            // character, it adds the warp effect and makes the result true.
+            // character, it adds the warp effect and makes the result true; for others it keeps
+            // the vanilla result.
             c.GotoNext(MoveType.After,
                 i => i.MatchLdsfld<MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName>(nameof(MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer)),
                 i => i.MatchCall(out var info) && info.Name.Contains("op_Inequality"),
@@ -496,7 +496,7 @@ internal static class OracleHooks
                     self.oracle.room.AddObject(new WarpCreateEffect(self.player, self.oracle.room, true));
                     return true;
                 }
-                return false;
+                return re;
             });
         }
         catch (Exception e)

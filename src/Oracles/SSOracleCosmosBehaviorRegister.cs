@@ -41,8 +41,8 @@ public class SSOracleCosmosBehaviorRegister : TheCosmospectre.Hooks.OracleSubBeh
             }
             return "NULL";
         });
-        // Placeholder naming a random uncollected region; when all sixteen are collected str is
-        // empty and Random.Range(0, 0) gives index 0 out of bounds.
+        // Placeholder naming a random uncollected region; when all sixteen are collected there is
+        // none to name, and it gives NULL as outside a story game.
         OracleHooks.RegisterReplace("CollectRG", conversation =>
         {
             if (OracleHooks.TryGetGame(conversation.interfaceOwner.rainWorld, out var game) &&
@@ -51,7 +51,8 @@ public class SSOracleCosmosBehaviorRegister : TheCosmospectre.Hooks.OracleSubBeh
                 var data = SaveDataTool.ForceGet<CollectData>(session.saveState.deathPersistentSaveData, Plugin.CollectName);
                 var cr = data.data.Select(i => i.region);
                 var str = Plugin.AllCollectRegion.Where(i => !cr.Contains(i)).ToArray();
-                return Region.GetRegionFullName(str[UnityEngine.Random.Range(0, str.Length)], Plugin.TheCosmospectre);
+                if (str.Length > 0)
+                    return Region.GetRegionFullName(str[UnityEngine.Random.Range(0, str.Length)], Plugin.TheCosmospectre);
             }
             return "NULL";
         });
