@@ -67,6 +67,14 @@ namespace TheCosmospectre.Tests
             Assert.Equal("HI_A01", HostRun.Player.room.abstractRoom.name);
             Assert.Equal(2, RingObjects.Length);
             Assert.Empty(RingObjects.Intersect(first));
+
+            // Sprites made again in the same room get both rings made again.
+            first = RingObjects;
+            var leaser = Host.game.cameras[0].spriteLeasers.First(l => l.drawableObject is PlayerGraphics);
+            leaser.drawableObject.InitiateSprites(leaser, Host.game.cameras[0]);
+            HostRun.Play("frames 2");
+            Assert.Equal(2, RingObjects.Length);
+            Assert.Empty(RingObjects.Intersect(first));
         }
 
         [Fact]

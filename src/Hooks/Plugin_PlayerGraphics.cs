@@ -48,7 +48,11 @@ namespace TheCosmospectre.Hooks
                 boxes[i].InitiateSprites(sLeaser, rCam);
             }
 
+            // The rings draw into the containers AddToContainer replaces, so both are dropped and
+            // the next Update builds them again.
             symbol?.Destroy();
+            symbol2?.Destroy();
+            symbol = symbol2 = null;
             AddToContainer(sLeaser, rCam, null);
         }
 
