@@ -50,6 +50,7 @@ namespace TheCosmospectre.Tests
                 GameIn("White");
                 Save.respawnCreatures.Add(7);
                 Save.miscWorldSaveData.SSaiConversationsHad = 2;
+                Save.miscWorldSaveData.SLOracleState.playerEncounters = 3;
                 var saved = HostRun.Play("spawn GreenLizard 10 5", "savegame");
                 Assert.Contains("COSMOSSAVE<svP>", saved);
                 Assert.Contains("LASTTIME<svP>White<svA>", saved);
@@ -65,12 +66,14 @@ namespace TheCosmospectre.Tests
                 GameIn("Yellow");
                 Assert.Empty(Save.respawnCreatures);
                 Assert.Equal(0, Save.miscWorldSaveData.SSaiConversationsHad);
+                Assert.Equal(0, Save.miscWorldSaveData.SLOracleState.playerEncounters);
                 Assert.Empty(Host.game.world.regionState.savedPopulation);
                 HostRun.Play("savegame");
 
                 GameIn("White");
                 Assert.Equal(new List<int> { 7 }, Save.respawnCreatures);
                 Assert.Equal(2, Save.miscWorldSaveData.SSaiConversationsHad);
+                Assert.Equal(3, Save.miscWorldSaveData.SLOracleState.playerEncounters);
             }
             finally
             {
@@ -146,6 +149,8 @@ namespace TheCosmospectre.Tests
                 HostRun.Play("frames 10");
                 Assert.Equal("Spear", Button.menuLabel.text);
                 Assert.Equal("UNSTABLE WARP", Host.menu.startButton.menuLabel.text);
+                // The warning stays faded out while the start button is not held.
+                Assert.Equal(0f, Host.menu.pages[0].subObjects.OfType<MenuLabel>().Last(l => l.label.text.StartsWith("WARNING")).label.alpha);
                 Assert.DoesNotContain("Lake Shore", page.regionLabel.text);
                 Assert.EndsWith(" - Cycle 5", page.regionLabel.text);
 

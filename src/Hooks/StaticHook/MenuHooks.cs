@@ -103,14 +103,14 @@ namespace TheCosmospectre.Hooks.StaticHook
                     if (self.startButton.FillingUp)
                     {
                         randomWarningTextCounter++;
-                        // The counter rises while the start button fills and falls when it stops,
-                        // giving a 40-frame pulse.
-                        randomWarningTextAlpha = Custom.LerpAndTick(randomWarningTextCounter, 1f, 0.08f, 0.025f);
+                        // The alpha eases in while the start button fills and out when it stops;
+                        // the counter drives the 40-frame pulse.
+                        randomWarningTextAlpha = Custom.LerpAndTick(randomWarningTextAlpha, 1f, 0.08f, 0.025f);
                     }
                     else
                     {
                         randomWarningTextCounter--;
-                        randomWarningTextAlpha = Custom.LerpAndTick(randomWarningTextCounter, 0f, 0.08f, 0.025f);
+                        randomWarningTextAlpha = Custom.LerpAndTick(randomWarningTextAlpha, 0f, 0.08f, 0.025f);
                     }
 
                     if (randomWarningText != null)

@@ -354,7 +354,7 @@ namespace TheCosmospectre.Hooks.StaticHook
             public Dictionary<string, List<string>> roomVisitAllTimeLine = new();
             /// <summary>
             /// This is set when the current time line has no population stored for this region.
-            /// WorldLoader_GeneratePopulation reads it to force a fresh population.
+            /// WorldLoader_GeneratePopulation reads and clears it to force a fresh population once.
             /// </summary>
             public bool needRefresh = false;
             /// <summary>
@@ -513,10 +513,13 @@ namespace TheCosmospectre.Hooks.StaticHook
                 LBS.LoadData(SSCovAllTimeLine, out data.SSaiConversationsHad);
                 LBS.LoadData(SSThrowAllTimeLine, out data.SSaiThrowOuts);
                 // An empty stored SL state means this time line has never saved one, so the oracle
-                // state is reset for it. The reset hook swaps in the current time line.
+                // state is reset for it. The reset hook swaps in the current time line. A stored
+                // one is loaded.
                 LBS.LoadData(SLStateAllTimeLine, out var s);
                 if (s == string.Empty)
                     data.SLOracleState.ForceResetState(data.saveStateNumber);
+                else
+                    data.SLOracleState.FromString(s);
             }
             //储存数据
             public override string ToString()
@@ -586,7 +589,6 @@ namespace TheCosmospectre.Hooks.StaticHook
                 || (p.room != null && p.room.roomSettings.DangerType == RoomRain.DangerType.AerieBlizzard)))
             {
                 self.halfTimeShown = true;
-                return;
             }
             orig(self, timeStacker);
         }
@@ -689,6 +691,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                 // Forcing a fresh population gives a region entered for the first time in this
                 // time line its own creatures, instead of those saved for another time line.
                 fresh = true;
+                ex.needRefresh = false;
                 Plugin.Log($"RegionStateEx : {MenuHooks.CurrentName}:{self.world.region.name}:{self.world.region.regionNumber} need refresh!");
             }
             orig(self, fresh);
