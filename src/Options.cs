@@ -90,10 +90,11 @@ public class Options : OptionInterface {
 
 		pages.Add(new(this, "Experimental"));
 
+		// A record length below 1 keeps nothing to rewind, so its range starts at 1.
 		experimentalCol = new(
 			pages.Last(),
 			"Experimental",
-			new OtherOption.ComSetting<int>(pages.Last(), "ReverseLength", "Reverse Time Record Length", 60, -1, 600));
+			new OtherOption.ComSetting<int>(pages.Last(), "ReverseLength", "Reverse Time Record Length", 60, 1, 600));
 
 		// Bound last so it does not belong to any page and has no control in the menu.
 		lastAble = config.Bind("lastAble", false);
@@ -400,10 +401,9 @@ public class Options : OptionInterface {
 	public class OpInfSlider : OpSlider {
 		public OpInfSlider(ConfigurableBase configIntegral, Vector2 pos, int length, bool vertical = false) : base(
 			configIntegral, pos, length, vertical) {
-			// A stored minimum of -114514 is treated as 0 before negation; any other minimum is
-			// mirrored, so -1 becomes 1 and the slider's low end sits at the positive value.
+			// A stored minimum of -114514 is treated as 0; any other minimum is kept, so -1
+			// (Infinite) stays the slider's low end.
 			if (min == -114514) min = 0;
-			min = -min;
 		}
 
 		public override void Update() {

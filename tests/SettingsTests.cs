@@ -14,7 +14,7 @@ namespace TheCosmospectre.Tests
             var tabs = Plugin.options.Tabs;
             Assert.Equal(new[] { "Key Bind", "Ability", "Visual", "Cheat", "Experimental" }, tabs.Select(t => t.name));
             Assert.Equal(16, tabs[0].items.OfType<OpScrollBox>().Single().items.OfType<OpKeyBinder>().Count());
-            Assert.Contains("OpInfSlider WarpTimes=-1 [1..10] \"Infinite\"", output);
+            Assert.Contains("OpInfSlider WarpTimes=-1 [-1..10] \"Infinite\"", output);
             var cheat = tabs[3].items.OfType<OpScrollBox>().Single();
             Assert.True(cheat.Hidden);
             Assert.Equal(3, cheat.items.OfType<OpCheckBox>().Count());
@@ -83,12 +83,12 @@ namespace TheCosmospectre.Tests
         }
 
         [Fact]
-        public void InfSliderMinimumIsMirroredAndTheSentinelBecomesZero()
+        public void InfSliderKeepsMinusOneAndTheSentinelBecomesZero()
         {
             var holder = new OptionInterface().config;
             var times = new Options.OpInfSlider(holder.Bind("Times", -1, new ConfigAcceptableRange<int>(-1, 10)), Vector2.zero, 150);
             var reverse = new Options.OpInfSlider(holder.Bind("Reverse", 0, new ConfigAcceptableRange<int>(-114514, 10)), Vector2.zero, 150);
-            Assert.Equal(1, times.min);
+            Assert.Equal(-1, times.min);
             Assert.Equal(0, reverse.min);
             times.Update();
             Assert.Contains("Infinite", times.ToString());
