@@ -45,6 +45,13 @@ namespace TheCosmospectre.Tests
             output = Play("save karma=5 cap=5", "game SU_A01 10 5", "frames 5", "input jmp pckp", "frames 1", "input", "frames 30");
             Assert.DoesNotContain("Time Stop", output);
             Assert.False(Game.paused);
+
+            // An ordinary pause holds the character too.
+            player = Me.mainBodyChunk.pos;
+            Game.paused = true;
+            Play("input x=1", "frames 20", "input");
+            Game.paused = false;
+            Assert.Equal(player, Me.mainBodyChunk.pos);
         }
 
         [Fact]

@@ -122,7 +122,7 @@ namespace TheCosmospectre.Hooks
 
             // Only the room shown by the first camera is advanced, so other rooms and other
             // cameras stay frozen.
-            if (self.game.paused && self == self.game.cameras[0].room)
+            if (self.game.IsTimeStop() && self == self.game.cameras[0].room)
             {
 
                 var camera = self.game.cameras[0];
