@@ -429,13 +429,13 @@ internal static class OracleHooks
             else
             {
                 var data = self.oracle.room.game.GetStorySession.saveState.miscWorldSaveData.GetSlugBaseData();
-                var oracleData = data.ForceGet<OracleData>("Cosmospectre_Oracle");
+                var oracleData = data.ForceGet<OracleData>(Plugin.OracleName);
                 var collectedData = self.oracle.room.game.GetStorySession.saveState.deathPersistentSaveData
-                    .ForceGet<CollectData>("Cosmospectre_Collect");
+                    .ForceGet<CollectData>(Plugin.CollectName);
                 // The special rewards need all 16 collectibles. Max karma (9) plays its talk once.
                 // Otherwise the plain all-collect talk plays once, and after that vanilla dialogue
                 // runs. The flags are saved back every time.
-                if (collectedData.data.Count == 16)
+                if (collectedData.data.Count == Plugin.MaxCollectCount)
                 {
                     if (!oracleData.moonAllCollectWithMaxKarma &&
                         self.oracle.room.game.GetStorySession.saveState.deathPersistentSaveData.karma == 9)
@@ -456,7 +456,7 @@ internal static class OracleHooks
                         orig(self);
                     }
 
-                    data.Set("Cosmospectre_Oracle", oracleData);
+                    data.Set(Plugin.OracleName, oracleData);
                 }
                 else
                     self.currentConversation = new(OracleEnums.SLCosmosNormalTalk, self,

@@ -157,7 +157,7 @@ namespace TheCosmospectre.Hooks
 
                 // Without the saved collect data the defaults stay: no inner ring (count 5 is
                 // kept) and an outer ring of 10.
-                if (self.player.room.game.session is StoryGameSession s && s.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>("Cosmospectre_Collect", out var result))
+                if (self.player.room.game.session is StoryGameSession s && s.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>(Plugin.CollectName, out var result))
                 {
                     count2 = 5;
 

@@ -300,7 +300,7 @@ namespace TheCosmospectre.Hooks
                 // after the prompt has run.
                 if (newRoom.gravity == 0f && SaveDataTool.TryGetSaveData(self, out var data))
                 {
-                    var re = SaveDataTool.ForceGet<ProgressData>(data, "Cosmospectre_Progress");
+                    var re = SaveDataTool.ForceGet<ProgressData>(data, Plugin.ProgressName);
                     
                     // The prompt is skipped when the first camera has no HUD text prompt.
                     if (!re.zeroGMessage && self.abstractCreature.world.game.cameras[0]?.hud?.textPrompt is not null) 
@@ -310,7 +310,7 @@ namespace TheCosmospectre.Hooks
                             "Tutorial",
                             () => {
                                 re.zeroGMessage = true;
-                                DeathSaveDataHook.TrySetCustomValue(data, "Cosmospectre_Progress", re);
+                                DeathSaveDataHook.TrySetCustomValue(data, Plugin.ProgressName, re);
                             },
                             true, true, '^', 2);
                     }
@@ -421,7 +421,7 @@ namespace TheCosmospectre.Hooks
             {
                 if (obj is Rock) 
                 {
-                    var re = SaveDataTool.ForceGet<ProgressData>(data, "Cosmospectre_Progress");
+                    var re = SaveDataTool.ForceGet<ProgressData>(data, Plugin.ProgressName);
                     if (!re.rockMessage) 
                     {
                         SaveDataTool.LoadCustomMessage(
@@ -429,14 +429,14 @@ namespace TheCosmospectre.Hooks
                             "Tutorial",
                             () => {
                                 re.rockMessage = true;
-                                DeathSaveDataHook.TrySetCustomValue(data, "Cosmospectre_Progress", re);
+                                DeathSaveDataHook.TrySetCustomValue(data, Plugin.ProgressName, re);
                             }, 
                             true, true, '^', 0);
                     }
                 }
                 else if (obj is Spear) 
                 {
-                    var re = SaveDataTool.ForceGet<ProgressData>(data, "Cosmospectre_Progress");
+                    var re = SaveDataTool.ForceGet<ProgressData>(data, Plugin.ProgressName);
                     if (!re.spearMessage) 
                     {
                         SaveDataTool.LoadCustomMessage(
@@ -444,7 +444,7 @@ namespace TheCosmospectre.Hooks
                             "Tutorial",
                             () => {
                                 re.spearMessage = true;
-                                DeathSaveDataHook.TrySetCustomValue(data, "Cosmospectre_Progress", re);
+                                DeathSaveDataHook.TrySetCustomValue(data, Plugin.ProgressName, re);
                             }, 
                             true, true, '^', 1);
                     }

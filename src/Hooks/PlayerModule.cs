@@ -71,7 +71,7 @@ public class PlayerModule
         var session = player.room.game.session;
         if (session is StoryGameSession story)
         {
-            if (story.saveState.deathPersistentSaveData.TryGetCustomValue("Cosmospectre_Collect", out CollectData collect))
+            if (story.saveState.deathPersistentSaveData.TryGetCustomValue(Plugin.CollectName, out CollectData collect))
             {
                 if (player.KarmaCap == 9 && !collect.stopTutorial)
                 {
@@ -83,14 +83,14 @@ public class PlayerModule
                     collect.gravityTutorial = true;
                     player.room.AddObject(new GravityTutorial(player.room, player.playerState.playerNumber));
                 }
-                var progress = story.saveState.deathPersistentSaveData.ForceGet<ProgressData>("Cosmospectre_Progress");
+                var progress = story.saveState.deathPersistentSaveData.ForceGet<ProgressData>(Plugin.ProgressName);
                 if (player.KarmaCap == 9 && collect.data.Count == 15 && !progress.allCollectWithMaxKarmaMessage)
                 {
                     player.abstractCreature.world.game.cameras[0].hud.textPrompt.LoadCustomMessage("Tutorial",
                         delegate
                         {
                             progress.allCollectWithMaxKarmaMessage = true;
-                            story.saveState.deathPersistentSaveData.TrySetCustomValue("Cosmospectre_Progress", progress);
+                            story.saveState.deathPersistentSaveData.TrySetCustomValue(Plugin.ProgressName, progress);
                         }, true, true, '^', 4);
                 }
             }
@@ -369,7 +369,7 @@ public class PlayerModule
             if (!isPressedSetWarp)
             {
                 isPressedSetWarp = true;
-                if (story0.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>("Cosmospectre", out var result))
+                if (story0.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>(Plugin.SaveName, out var result))
                 {
                     setWarpTarget = 1;
                     if (PlayerGraphicsHooks.modules.TryGetValue(player.graphicsModule as PlayerGraphics, out var m))
@@ -383,7 +383,7 @@ public class PlayerModule
             {
                 isPressedSetWarp = false;
                 if (player.abstractCreature.world.game.session is StoryGameSession story9 
-                    && story9.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>("Cosmospectre", out var regionData))
+                    && story9.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>(Plugin.SaveName, out var regionData))
                 {
                     // Overwriting a slot in the current room ends the old halo, which is matched
                     // within 20 pixels of the saved tile centre.
@@ -401,7 +401,7 @@ public class PlayerModule
                     }
                     regionData.warpData[setWarpTarget - 1] = new SaveData.WarpData(player.abstractCreature.Room.name, 
                         player.abstractCreature.pos.x, player.abstractCreature.pos.y);
-                    story9.saveState.deathPersistentSaveData.TrySetCustomValue<SaveData>("Cosmospectre", regionData);
+                    story9.saveState.deathPersistentSaveData.TrySetCustomValue<SaveData>(Plugin.SaveName, regionData);
                     Plugin.Log($"Set Warp Pos At {setWarpTarget}");
                     player.room.AddObject(new WarpCreateEffect(player, player.room, false));
                     setWarpTarget = 1;
@@ -415,7 +415,7 @@ public class PlayerModule
                 if (!isPressedWarp)
                 {
                     isPressedWarp = true;
-                    if (story.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>("Cosmospectre", out var result))
+                    if (story.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>(Plugin.SaveName, out var result))
                     {
                         warpData = result;
                     }
@@ -430,7 +430,7 @@ public class PlayerModule
                 {
                     Plugin.Log($"Warp Target {warpTarget}, Room:{warpData.warpData[warpTarget - 1].name}");
                     if (player.abstractCreature.world.game.session is StoryGameSession story8 
-                        && story8.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>("Cosmospectre", out var regionData))
+                        && story8.saveState.deathPersistentSaveData.TryGetCustomValue<SaveData>(Plugin.SaveName, out var regionData))
                     {
                         warpCount += 1;
                         bool isThis = player.room.game.cameras[0].followAbstractCreature == player.abstractCreature;
@@ -879,8 +879,8 @@ public class PlayerModule
     internal bool CanReverse(Player player)
     {
         var a = player.abstractCreature.world.game.session is StoryGameSession story &&
-            story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>("Cosmospectre_Collect", out var result)
-            ? result.data.Count == 16 || Plugin.IsUnlockedAll() || Plugin.options.UnlockedSandBox
+            story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>(Plugin.CollectName, out var result)
+            ? result.data.Count == Plugin.MaxCollectCount || Plugin.IsUnlockedAll() || Plugin.options.UnlockedSandBox
             : player.abstractCreature.world.game.IsArenaSession || Plugin.IsUnlockedAll();
         // The allowance is Karma/3 plus the configured times, plus one while a rewind is running,
         // so the current use is not counted against itself. With karma 6 and 1 configured, the
@@ -891,7 +891,7 @@ public class PlayerModule
     internal bool CanWarp(Player player)
     {
         if(player.abstractCreature.world.game.session is StoryGameSession story &&
-            story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>("Cosmospectre_Collect", 
+            story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>(Plugin.CollectName, 
             out var result))
         {
             // Warping needs the current region to be collected, everything unlocked, or sandbox

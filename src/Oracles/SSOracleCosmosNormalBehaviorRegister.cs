@@ -53,7 +53,7 @@ internal class CosmosNormalBehavior : SSOracleBehavior.ConversationBehavior
             var con = CosmosNormalConv;
             // Sixteen collected is all regions; each all-collect talk is given at most once, with
             // the max-karma version taking precedence.
-            if (collect.data.Count == 16)
+            if (collect.data.Count == Plugin.MaxCollectCount)
             {
                 // Karma 9 is the highest karma level; this version also marks the plain
                 // all-collect talk as given.

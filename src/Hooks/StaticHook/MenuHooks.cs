@@ -286,7 +286,7 @@ namespace TheCosmospectre.Hooks.StaticHook
         /// Only one menu extension is live; a new menu with this character's save replaces it.
         /// </summary>
         public static SlugcatSelectMenuEx Instance;
-        static SlugcatStats.Name currentName = new("TheCosmospectre", false), lastCurrentName = new("TheCosmospectre", false);
+        static SlugcatStats.Name currentName = new(Plugin.ModID, false), lastCurrentName = new(Plugin.ModID, false);
 
         /// <summary>
         /// The setter ignores null, null-valued and unchanged names, so CurrentName is never null.

@@ -282,7 +282,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                 // The time line being saved becomes the one the menu reopens next time.
                 lastEnterTimeLine = MenuHooks.CurrentName;
                 StringBuilder sb = new();
-                sb.Append("COSMOSSAVE<svP>");
+                sb.Append(FEATUREKEY + "<svP>");
                 sb.Append(LBS.SaveToString(pendingObjectsAllTimeLine) + "<svP>");
                 sb.Append(LBS.SaveToString(respawnCreaturesAllTimeLine) + "<svP>");
                 sb.Append(LBS.SaveToString(waitRespawnCreaturesAllTimeLine) + "<svP>");
@@ -533,7 +533,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                 // oracle progress.
                 LBS.CopyData(SLStateAllTimeLine, data.SLOracleState.ToString());
                 StringBuilder sb = new();
-                sb.Append("COSMOSMISC<mwP>" + LBS.SaveToString(SSCovAllTimeLine) + "<mwP>");
+                sb.Append(FEATUREKEY + "<mwP>" + LBS.SaveToString(SSCovAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(SSThrowAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(DMCovAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(DMThrowAllTimeLine) + "<mwP>");
