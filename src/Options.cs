@@ -164,7 +164,7 @@ public class Options : OptionInterface {
 	/// </summary>
 	public bool PermanentStarSpear => cheatCol.Get<bool>(0);
 
-	public bool UnlockedSandBox => cheatCol.Get<bool>(1);
+	public bool UnlockedAllToken => cheatCol.Get<bool>(1);
 
 	public bool UnlockedAll => cheatCol.Get<bool>(2);
 
@@ -263,7 +263,7 @@ public class Options : OptionInterface {
 		/// The index is the setting's position in constructor order; the cast throws if T differs
 		/// from the bound type.
 		/// </summary>
-		public T Get<T>(int length) => ((Configurable<T>)settings[length].config).Value;
+		public T Get<T>(int index) => ((Configurable<T>)settings[index].config).Value;
 
 		public override void Initialize(OpScrollBox box, ref Vector2 pos) {
 			var height = 0f;

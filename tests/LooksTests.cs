@@ -49,7 +49,7 @@ namespace TheCosmospectre.Tests
             Assert.Equal("7", Rings("save collect=SU,HI", "game SU_A01 10 5", "frames 40"));
             try
             {
-                // The sandbox unlock counts 20: 8 and 12.
+                // The all-token unlock counts 20: 8 and 12.
                 Assert.Equal("8 12", Rings("option UnlockedAllToken true", "save collect=SU", "game SU_A01 10 5", "frames 40"));
                 Assert.Equal("", Rings("option UnlockedAllToken false", "option ShowGlyph false", "save collect=SU,HI,SB,SS,SL,TM", "game SU_A01 10 5", "frames 40"));
             }

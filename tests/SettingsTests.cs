@@ -71,7 +71,7 @@ namespace TheCosmospectre.Tests
             {
                 HostRun.Play("option UnlockAll True", "option ShowGlyphGhost True");
                 Assert.False(Plugin.options.PermanentStarSpear);
-                Assert.False(Plugin.options.UnlockedSandBox);
+                Assert.False(Plugin.options.UnlockedAllToken);
                 Assert.True(Plugin.options.UnlockedAll);
                 Assert.True(Plugin.options.EnableSin);
                 Assert.True(Plugin.options.GhostSin);

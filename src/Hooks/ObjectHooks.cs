@@ -15,8 +15,8 @@ namespace TheCosmospectre.Hooks
 {
     static class ObjectHooks
     {
-        public static BackgroundScene.Simple2DBackgroundIllustration GlobalFieldIsNotGoodButIamTooLAZY;
-        public static BackgroundScene.Simple2DBackgroundIllustration GlobalFieldIsNotGoodButIamTooLAZYORIG;
+        public static BackgroundScene.Simple2DBackgroundIllustration NightSky;
+        public static BackgroundScene.Simple2DBackgroundIllustration StockNightSky;
         public static void OnModsInit()
         {
             IL.MoreSlugcats.SingularityBomb.Update += SingularityBomb_Update;
@@ -50,7 +50,7 @@ namespace TheCosmospectre.Hooks
 
             // Keeps the stock night sky on every construction so it is still available after the
             // field below is replaced.
-            GlobalFieldIsNotGoodButIamTooLAZYORIG = self.nightSky;
+            StockNightSky = self.nightSky;
 
             // Only this campaign in room TM_A01 gets the custom sky; every other room leaves the
             // stock night sky in the shared field.
@@ -64,12 +64,12 @@ namespace TheCosmospectre.Hooks
                 }
                 // The position here must match the fixed base position set again in the draw hook,
                 // or the sky jumps on the first frame.
-                GlobalFieldIsNotGoodButIamTooLAZY = new BackgroundScene.Simple2DBackgroundIllustration(self, "cos_longnightsky", new Vector2(683f, 1039f));
-                ((BackgroundScene)self).AddElement(GlobalFieldIsNotGoodButIamTooLAZY);
+                NightSky = new BackgroundScene.Simple2DBackgroundIllustration(self, "cos_longnightsky", new Vector2(683f, 1039f));
+                ((BackgroundScene)self).AddElement(NightSky);
             }
             else
             {
-                GlobalFieldIsNotGoodButIamTooLAZY = self.nightSky;
+                NightSky = self.nightSky;
             }
         }
         static void BackgroundSceneElement_DrawSprites(On.BackgroundScene.BackgroundSceneElement.orig_DrawSprites orig, BackgroundScene.BackgroundSceneElement self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
@@ -78,9 +78,9 @@ namespace TheCosmospectre.Hooks
             // original draw set this frame.
             orig(self, sLeaser, rCam, timeStacker, camPos);
 
-            if (self is BackgroundScene.Simple2DBackgroundIllustration illustartion)
+            if (self is BackgroundScene.Simple2DBackgroundIllustration illustration)
             {
-                if(illustartion.illustrationName == "cos_longnightsky")
+                if(illustration.illustrationName == "cos_longnightsky")
                 {
                     // Ties the sky's vertical position to the outro scroll offset at a fifth of
                     // its rate, so it moves slower than buildings and clouds (0.4) and reads as
@@ -99,7 +99,7 @@ namespace TheCosmospectre.Hooks
                     // Any other illustration, such as the stock night sky, fades out as BgAlpha
                     // drops while keeping its own alpha.
                     foreach (var v in sLeaser.sprites)
-                        v.alpha = HudHooks.BgAlpha * illustartion.alpha;
+                        v.alpha = HudHooks.BgAlpha * illustration.alpha;
                 }
             }
             else

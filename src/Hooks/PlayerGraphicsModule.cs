@@ -163,9 +163,9 @@ namespace TheCosmospectre.Hooks
 
                     count2 += result.data.Count;
                     count2 += Plugin.options.GhostSin ? s.saveState.deathPersistentSaveData.ghostsTalkedTo.Count(i => i.Value > 1) : 0;
-                    if (Plugin.options.UnlockedSandBox)
+                    if (Plugin.options.UnlockedAllToken)
                     {
-                        // The sandbox unlock replaces the collected count with a fixed 20 before
+                        // The all-token unlock replaces the collected count with a fixed 20 before
                         // ghosts are added back.
                         count2 = 20;
                         count2 += Plugin.options.GhostSin ? s.saveState.deathPersistentSaveData.ghostsTalkedTo.Count(i => i.Value > 1) : 0;

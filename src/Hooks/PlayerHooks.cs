@@ -457,8 +457,8 @@ namespace TheCosmospectre.Hooks
             orig(self);
             // The filter keeps only players with a module, so the (null, null) fallback in the
             // Select is never reached.
-            foreach (var module_player in self.Players.Where(i => i.realizedCreature is Player p && modules.TryGetValue(p, out _)).Select(i => (i.realizedCreature as Player) is Player p && modules.TryGetValue(p, out var m) ? (m, p) : (null, null))) {
-                module_player.Item1.UpdateReverse(module_player.Item2);
+            foreach (var (module, player) in self.Players.Where(i => i.realizedCreature is Player p && modules.TryGetValue(p, out _)).Select(i => i.realizedCreature is Player p && modules.TryGetValue(p, out var m) ? (m, p) : (null, null))) {
+                module.UpdateReverse(player);
             }
         }
 

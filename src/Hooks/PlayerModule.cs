@@ -186,7 +186,7 @@ public class PlayerModule
             holdGravityCounter = 0;
             isPressGravity = false;
         }
-        if(player.controller is OutroController outro && outro.GetGravity().Item1)
+        if(player.controller is OutroController outro && outro.GetGravity().toggle)
         {
             if (customGravityEnable)
             {
@@ -232,7 +232,7 @@ public class PlayerModule
         if (player.abstractCreature.world.game.paused) return;
         if (Input.GetKey(Plugin.options.reverseKey[player.playerState.playerNumber]) && CanReverse(player))
         {
-            if (TimeBackHooks.creatureModules.TryGetValue(player.abstractCreature, out var tb) && tb.EnoughForReserve)
+            if (TimeBackHooks.creatureModules.TryGetValue(player.abstractCreature, out var tb) && tb.EnoughForReverse)
             {
                 // A reverse is counted only when a new rewind starts. Holding the key just keeps
                 // reverseCounter topped up at 10.
@@ -242,7 +242,7 @@ public class PlayerModule
         }
     }
 
-    #region MoveAbilitu
+    #region MoveAbility
     bool CheckInputWarp(Player player)
     {
         // While a warp is pending, movement input stays captured so the player cannot move during
@@ -285,9 +285,9 @@ public class PlayerModule
             return true;
         }
         else
-        if (player.controller is OutroController outro && outro.GetGravity().Item2 != 0)
+        if (player.controller is OutroController outro && outro.GetGravity().direction != 0)
         {
-            customGravity += (outro.GetGravity().Item2 / 500f) * 10 * Plugin.options.gravityCol.Get<float>(2);
+            customGravity += (outro.GetGravity().direction / 500f) * 10 * Plugin.options.gravityCol.Get<float>(2);
             customGravity = Mathf.Clamp(customGravity, 0f, 0.9f);
             return true;
         }
@@ -880,7 +880,7 @@ public class PlayerModule
     {
         var a = player.abstractCreature.world.game.session is StoryGameSession story &&
             story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>(Plugin.CollectName, out var result)
-            ? result.data.Count == Plugin.MaxCollectCount || Plugin.IsUnlockedAll() || Plugin.options.UnlockedSandBox
+            ? result.data.Count == Plugin.MaxCollectCount || Plugin.IsUnlockedAll() || Plugin.options.UnlockedAllToken
             : player.abstractCreature.world.game.IsArenaSession || Plugin.IsUnlockedAll();
         // The allowance is Karma/3 plus the configured times, plus one while a rewind is running,
         // so the current use is not counted against itself. With karma 6 and 1 configured, the
@@ -894,10 +894,10 @@ public class PlayerModule
             story.saveState.deathPersistentSaveData.TryGetCustomValue<CollectData>(Plugin.CollectName, 
             out var result))
         {
-            // Warping needs the current region to be collected, everything unlocked, or sandbox
+            // Warping needs the current region to be collected, everything unlocked, or all tokens
             // unlocked, and only works in story sessions.
             return (result.ContainsKey(player.abstractCreature.world.region.name)
-                || Plugin.IsUnlockedAll()) || Plugin.options.UnlockedSandBox;
+                || Plugin.IsUnlockedAll()) || Plugin.options.UnlockedAllToken;
         }
         else return false;
     }

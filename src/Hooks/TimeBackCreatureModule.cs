@@ -88,7 +88,7 @@ namespace TheCosmospectre.Hooks
                 }
             }
         }
-        public bool EnoughForReserve { get => true; }
+        public bool EnoughForReverse { get => true; }
         public void AddSpecialEvent(CreatureEvent spEvent)
         {
             // At most one special event per tick; a second one on the same tick is dropped.
@@ -366,37 +366,37 @@ namespace TheCosmospectre.Hooks
     }
     public class GrabEvent : RealizeCreatureEvent
     {
-        readonly int graspCount;
-        public GrabEvent(Creature creature, int graspCount) : base(creature)
+        readonly int graspUsed;
+        public GrabEvent(Creature creature, int graspUsed) : base(creature)
         {
-            this.graspCount = graspCount;
+            this.graspUsed = graspUsed;
         }
         public override void DoEventAtThisTick(AbstractCreature creature, CreatureEvent nextTick)
         {
             base.DoEventAtThisTick(creature, nextTick);
             // Reversing a grab releases the grasp; the release itself is not recorded because
             // Reverse is true.
-            if (creature.realizedCreature.grasps[graspCount] != null)
-                creature.realizedCreature.ReleaseGrasp(graspCount);
+            if (creature.realizedCreature.grasps[graspUsed] != null)
+                creature.realizedCreature.ReleaseGrasp(graspUsed);
         }
     }
     public class ReleaseEvent : RealizeCreatureEvent
     {
-        readonly int graspCount;
+        readonly int graspUsed;
         readonly int chunkGrabbed;
         readonly Creature.Grasp.Shareability shareability;
         readonly float dominance;
         WeakReference<PhysicalObject> grabbedObj;
         readonly bool[] lastTwo = new bool[2];
-        public ReleaseEvent(Creature creature, int graspCount, bool overrideEquallyDominant) : base(creature)
+        public ReleaseEvent(Creature creature, int graspUsed, bool overrideEquallyDominant) : base(creature)
         {
-            chunkGrabbed = creature.grasps[graspCount].chunkGrabbed;
-            this.graspCount = graspCount;
-            shareability = creature.grasps[graspCount].shareability;
-            dominance = creature.grasps[graspCount].dominance;
+            chunkGrabbed = creature.grasps[graspUsed].chunkGrabbed;
+            this.graspUsed = graspUsed;
+            shareability = creature.grasps[graspUsed].shareability;
+            dominance = creature.grasps[graspUsed].dominance;
             lastTwo[0] = overrideEquallyDominant;
-            lastTwo[1] = creature.grasps[graspCount].pacifying;
-            grabbedObj = new WeakReference<PhysicalObject>(creature.grasps[graspCount].grabbed);
+            lastTwo[1] = creature.grasps[graspUsed].pacifying;
+            grabbedObj = new WeakReference<PhysicalObject>(creature.grasps[graspUsed].grabbed);
         }
         public override void DoEventAtThisTick(AbstractCreature creature, CreatureEvent nextTick)
         {
@@ -405,7 +405,7 @@ namespace TheCosmospectre.Hooks
             {
                 // Reversing a release grabs the same object again, if it still exists, with the
                 // saved grasp settings.
-                creature.realizedCreature.Grab(obj, graspCount, chunkGrabbed, shareability, dominance, lastTwo[0], lastTwo[1]);
+                creature.realizedCreature.Grab(obj, graspUsed, chunkGrabbed, shareability, dominance, lastTwo[0], lastTwo[1]);
             }
         }
     }

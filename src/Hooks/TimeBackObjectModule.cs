@@ -20,9 +20,9 @@ namespace TheCosmospectre.Hooks
         List<ObjectEvent> spEvents = new List<ObjectEvent>();
         ObjectEvent currentEvent;
         ObjectEvent preEvent;
-        public TimeBackObjectModule(PhysicalObject creature)
+        public TimeBackObjectModule(PhysicalObject obj)
         {
-            objectRef = new WeakReference<PhysicalObject>(creature);
+            objectRef = new WeakReference<PhysicalObject>(obj);
         }
         long locCounter;
         int abCounter;
@@ -44,33 +44,33 @@ namespace TheCosmospectre.Hooks
             }
             else
             {
-                if (objectRef.TryGetTarget(out var creature))
-                    Reverse(creature);
+                if (objectRef.TryGetTarget(out var obj))
+                    Reverse(obj);
             }
         }
         public void CaptureEvent()
         {
-            if (objectRef.TryGetTarget(out var creature))
+            if (objectRef.TryGetTarget(out var obj))
             {
                 // Objects outside a room save only their abstract position, so chunkPos stays
                 // null.
-                if (creature.room != null)
+                if (obj.room != null)
                 {
-                    events.Add(new ObjectEvent(creature));
+                    events.Add(new ObjectEvent(obj));
                     abCounter = 0;
                 }
                 else
                 {
-                    events.Add(new ObjectEvent(creature.abstractPhysicalObject));
+                    events.Add(new ObjectEvent(obj.abstractPhysicalObject));
                     abCounter++;
                 }
                 // Division first here: for MaxBackLength 10 that is 133*10 = 1330 abstract
                 // snapshots before the module drops itself.
                 if (abCounter > TimeBackHooks.MaxBackLength * 40 / MaxDelay * 10)
                 {
-                    TimeBackHooks.objModules.Remove(creature);
+                    TimeBackHooks.objModules.Remove(obj);
                     events.Clear();
-                    Plugin.Log($"Remove module for {creature.abstractPhysicalObject.type}; ID: {creature.abstractPhysicalObject.ID}");
+                    Plugin.Log($"Remove module for {obj.abstractPhysicalObject.type}; ID: {obj.abstractPhysicalObject.ID}");
                 }
                 else
                 {
@@ -79,19 +79,19 @@ namespace TheCosmospectre.Hooks
                 }
             }
         }
-        public bool EnoughForReserve { get => true; }
-        public void Reverse(PhysicalObject creature)
+        public bool EnoughForReverse { get => true; }
+        public void Reverse(PhysicalObject obj)
         {
             if (currentEvent == null && (events.Count > 0 || spEvents.Count > 0))
             {
-                var nowEvent = creature.room == null ? new ObjectEvent(creature.abstractPhysicalObject) : new ObjectEvent(creature);
+                var nowEvent = obj.room == null ? new ObjectEvent(obj.abstractPhysicalObject) : new ObjectEvent(obj);
                 // Rewind starts by blending from the object's present state toward the most
                 // recent snapshot.
                 currentEvent = nowEvent;
                 preEvent = PopLastEvent();
-                currentEvent.DoEventAtThisTick(creature, nowEvent);
+                currentEvent.DoEventAtThisTick(obj, nowEvent);
 
-                if (creature is Weapon weapon)
+                if (obj is Weapon weapon)
                 {
                     // Weapons are set free with no spin so their own motion does not fight the
                     // interpolation.
@@ -103,17 +103,17 @@ namespace TheCosmospectre.Hooks
             {
                 if (NowTime < preEvent.timeTick)
                 {
-                    currentEvent.DoEventAtPreTick(creature);
-                    preEvent.DoEventAtThisTick(creature, currentEvent);
+                    currentEvent.DoEventAtPreTick(obj);
+                    preEvent.DoEventAtThisTick(obj, currentEvent);
                     currentEvent = preEvent;
                     preEvent = PopLastEvent();
                 }
                 if (preEvent != null)
-                    currentEvent.DoEventLerp(creature, preEvent, Mathf.InverseLerp(currentEvent.timeTick, preEvent.timeTick, NowTime));
+                    currentEvent.DoEventLerp(obj, preEvent, Mathf.InverseLerp(currentEvent.timeTick, preEvent.timeTick, NowTime));
             }
             else if (currentEvent != null)
             {
-                currentEvent.DoEventAtPreTick(creature);
+                currentEvent.DoEventAtPreTick(obj);
             }
         }
         public ObjectEvent PopLastEvent()

@@ -12,7 +12,7 @@ internal class CircleHud
     private Vector2 pos;
     private Vector2 lastPos;
     private bool isActive;
-    private Vector2 offest;
+    private Vector2 offset;
     private Color param = new(1f, 1f, 0f, 1f);
 
     /// <summary>
@@ -42,10 +42,10 @@ internal class CircleHud
         owner = hud;
     }
 
-    public void Show(int offest, CdType type)
+    public void Show(int slot, CdType type)
     {
         // Slot n sits at 280 + 50·n pixels to the right, e.g. slot 2 at 380.
-        ToOffset = this.offest = (offest * 50 + 280) * Vector2.right;
+        ToOffset = offset = (slot * 50 + 280) * Vector2.right;
         color = Plugin.options.visualCol.Get<Color>((int)type);
         isActive = true;
     }
@@ -59,14 +59,14 @@ internal class CircleHud
     {
         lastPos = pos;
         pos = owner.Pos;
-        offest = Vector2.Lerp(offest, ToOffset, 0.1f);
+        offset = Vector2.Lerp(offset, ToOffset, 0.1f);
         // Eases towards shown or hidden by 20% per tick instead of switching at once.
         ShowTimer = Mathf.Lerp(ShowTimer, isActive ? 1 : 0, 0.2f);
     }
 
     public void Draw(float timeStacker)
     {
-        circle.SetPosition(Vector2.Lerp(lastPos, pos, timeStacker) + offest);
+        circle.SetPosition(Vector2.Lerp(lastPos, pos, timeStacker) + offset);
         // The material is shared, so its colour is only rewritten when it differs, and only once
         // the render layer exists.
         if (circle._renderLayer?._material is not null && circle._renderLayer._material.GetColor("_Color") != color)

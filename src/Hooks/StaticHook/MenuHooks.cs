@@ -26,7 +26,7 @@ namespace TheCosmospectre.Hooks.StaticHook
             SimpleButton timeLineButton;
             MenuLabel randomWarningText;
             readonly System.WeakReference<SlugcatSelectMenu> menuRef;
-            bool isUk = false, isRandomRegion = false;
+            bool isUnknownRegion = false, isRandomRegion = false;
 
             int randomCounter = 0, allRandomCounter = 0;
             string randomRegion = "";
@@ -48,7 +48,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                 // the ctor hook found its save data.
                 if (self.slugcatPages.First(i => i.slugcatNumber == Plugin.TheCosmospectre)
                         is SlugcatSelectMenu.SlugcatPageContinue page)
-                    isUk = Region.GetRegionFullName(page.saveGameData.shelterName[..2], CurrentName) == "Unknown Region";
+                    isUnknownRegion = Region.GetRegionFullName(page.saveGameData.shelterName[..2], CurrentName) == "Unknown Region";
             }
 
             public void Update()
@@ -200,7 +200,7 @@ namespace TheCosmospectre.Hooks.StaticHook
                         // The warp is unstable when the save's region is a vanilla region but not
                         // a story region of the chosen timeline, unless the save was already in an
                         // unknown region.
-                        if (!isUk 
+                        if (!isUnknownRegion 
                             && TimeLineHooks.GetVanillaRegions().Contains(page.saveGameData.shelterName[..2])
                             && !SlugcatStats.getSlugcatStoryRegions(testslug).Contains(page.saveGameData.shelterName[..2]))
                         {
