@@ -41,111 +41,111 @@ public class SingularityExplosion(Room room, PhysicalObject sourceObject, Vector
                 if (room.physicalObjects[i][j].slatedForDeletetion) continue;
                 // The character this mod adds is spared entirely, including deafening and the kill
                 // tag.
-                if (room.physicalObjects[i][j] is Player player0 && player0.slugcatStats.name == Plugin.TheCosmospectre)
+                if (room.physicalObjects[i][j] is Player player && player.slugcatStats.name == Plugin.TheCosmospectre)
                     continue;
-                // num keeps the strongest falloff over all chunks, num2 the nearest chunk
-                // distance, and num3 that strongest chunk's index, or -1 when no chunk was
-                // reached.
-                float num = 0f;
-                float num2 = float.MaxValue;
-                int num3 = -1;
+                // maxFalloff keeps the strongest falloff over all chunks, nearestDist the nearest
+                // chunk distance, and hitChunkIndex that strongest chunk's index, or -1 when no
+                // chunk was reached.
+                float maxFalloff = 0f;
+                float nearestDist = float.MaxValue;
+                int hitChunkIndex = -1;
                 for (int k = 0; k < room.physicalObjects[i][j].bodyChunks.Length; k++)
                 {
-                    float num4 = Vector2.Distance(pos, room.physicalObjects[i][j].bodyChunks[k].pos);
-                    num2 = Mathf.Min(num2, num4);
-                    if (num4 < explosionRad)
+                    float dist = Vector2.Distance(pos, room.physicalObjects[i][j].bodyChunks[k].pos);
+                    nearestDist = Mathf.Min(nearestDist, dist);
+                    if (dist < explosionRad)
                     {
                         // Falloff is 1 within a quarter of the current radius and drops to 0 at
                         // its edge.
-                        float num5 = Mathf.InverseLerp(explosionRad, explosionRad * 0.25f, num4);
+                        float falloff = Mathf.InverseLerp(explosionRad, explosionRad * 0.25f, dist);
                         if (!room.VisualContact(pos, room.physicalObjects[i][j].bodyChunks[k].pos))
                         {
                             // Without line of sight a chunk loses half the falloff, so anything
                             // below 0.5 then has no effect.
-                            num5 -= 0.5f;
+                            falloff -= 0.5f;
                         }
-                        if (num5 > 0f)
+                        if (falloff > 0f)
                         {
-                            float num6 = force;
+                            float pushForce = force;
                             if (ModManager.MSC && room.physicalObjects[i][j] is Player && (room.physicalObjects[i][j] as Player).SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer)
                             {
-                                num6 *= 0.25f;
+                                pushForce *= 0.25f;
                             }
                             // The push is divided by chunk mass, so light chunks are thrown
                             // further; a tenth of it is also applied straight to position.
-                            room.physicalObjects[i][j].bodyChunks[k].vel += PushAngle(pos, room.physicalObjects[i][j].bodyChunks[k].pos) * (num6 / room.physicalObjects[i][j].bodyChunks[k].mass) * num5;
-                            room.physicalObjects[i][j].bodyChunks[k].pos += PushAngle(pos, room.physicalObjects[i][j].bodyChunks[k].pos) * (num6 / room.physicalObjects[i][j].bodyChunks[k].mass) * num5 * 0.1f;
-                            if (num5 > num)
+                            room.physicalObjects[i][j].bodyChunks[k].vel += PushAngle(pos, room.physicalObjects[i][j].bodyChunks[k].pos) * (pushForce / room.physicalObjects[i][j].bodyChunks[k].mass) * falloff;
+                            room.physicalObjects[i][j].bodyChunks[k].pos += PushAngle(pos, room.physicalObjects[i][j].bodyChunks[k].pos) * (pushForce / room.physicalObjects[i][j].bodyChunks[k].mass) * falloff * 0.1f;
+                            if (falloff > maxFalloff)
                             {
-                                num = num5;
-                                num3 = k;
+                                maxFalloff = falloff;
+                                hitChunkIndex = k;
                             }
                         }
                     }
                 }
                 if (room.physicalObjects[i][j] == killTagHolder)
                 {
-                    num *= killTagHolderDmgFactor;
+                    maxFalloff *= killTagHolderDmgFactor;
                 }
                 if (deafen > 0f && room.physicalObjects[i][j] is Creature)
                 {
-                    (room.physicalObjects[i][j] as Creature).Deafen((int)RWCustom.Custom.LerpMap(num2, explosionRad * 1.5f * deafen, explosionRad * Mathf.Lerp(1f, 4f, deafen), 650f * deafen, 0f));
+                    (room.physicalObjects[i][j] as Creature).Deafen((int)RWCustom.Custom.LerpMap(nearestDist, explosionRad * 1.5f * deafen, explosionRad * Mathf.Lerp(1f, 4f, deafen), 650f * deafen, 0f));
                 }
                 // Damage, stun and the hit callback happen only when at least one chunk got a
                 // positive falloff.
-                if (num3 > -1)
+                if (hitChunkIndex > -1)
                 {
                     if (room.physicalObjects[i][j] is Creature)
                     {
                         // Spray drops scale with falloff times damage, capped at 8 per creature.
-                        for (int num7 = 0; num7 < (int)Math.Min(Mathf.Round(num * damage * 2f), 8f); num7++)
+                        for (int drip = 0; drip < (int)Math.Min(Mathf.Round(maxFalloff * damage * 2f), 8f); drip++)
                         {
-                            Vector2 vector = room.physicalObjects[i][j].bodyChunks[num3].pos + RWCustom.Custom.RNV() * room.physicalObjects[i][j].bodyChunks[num3].rad * UnityEngine.Random.value;
-                            room.AddObject(new WaterDrip(vector, RWCustom.Custom.DirVec(pos, vector) * force * UnityEngine.Random.value * num, false));
+                            Vector2 dripPos = room.physicalObjects[i][j].bodyChunks[hitChunkIndex].pos + RWCustom.Custom.RNV() * room.physicalObjects[i][j].bodyChunks[hitChunkIndex].rad * UnityEngine.Random.value;
+                            room.AddObject(new WaterDrip(dripPos, RWCustom.Custom.DirVec(pos, dripPos) * force * UnityEngine.Random.value * maxFalloff, false));
                         }
                         if (killTagHolder != null && room.physicalObjects[i][j] != killTagHolder)
                         {
                             (room.physicalObjects[i][j] as Creature).SetKillTag(killTagHolder.abstractCreature);
                         }
-                        float num9 = damage;
+                        float dmg = damage;
                         if (room.physicalObjects[i][j] is Player && (room.physicalObjects[i][j] as Player).SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer || ModManager.Expedition && room.game.rainWorld.ExpeditionMode && Expedition.ExpeditionGame.activeUnlocks.Contains("unl-explosionimmunity"))
                         {
-                            num9 *= 0.2f;
+                            dmg *= 0.2f;
                         }
                         if (room.physicalObjects[i][j] is Player && (room.physicalObjects[i][j] as Player).SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Saint)
                         {
-                            num9 *= 4f;
+                            dmg *= 4f;
                             if (ModManager.Expedition && room.game.rainWorld.ExpeditionMode && Expedition.ExpeditionGame.activeUnlocks.Contains("unl-explosionimmunity"))
                             {
-                                num9 /= 4f;
+                                dmg /= 4f;
                             }
                         }
-                        (room.physicalObjects[i][j] as Creature).Violence(null, null, room.physicalObjects[i][j].bodyChunks[num3], null, Creature.DamageType.Explosion, (float)(num * num9) / ((room.physicalObjects[i][j] as Creature).State is HealthState ? (float)lifeTime : 1f), num * stun);
+                        (room.physicalObjects[i][j] as Creature).Violence(null, null, room.physicalObjects[i][j].bodyChunks[hitChunkIndex], null, Creature.DamageType.Explosion, (float)(maxFalloff * dmg) / ((room.physicalObjects[i][j] as Creature).State is HealthState ? (float)lifeTime : 1f), maxFalloff * stun);
                         // Artificer skips the minimum stun unless the Expedition
                         // explosion-immunity unlock is active.
                         if (minStun > 0f && ((!(ModManager.MSC && room.physicalObjects[i][j] is Player && (room.physicalObjects[i][j] as Player).SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer)) || (ModManager.Expedition && room.game.rainWorld.ExpeditionMode && Expedition.ExpeditionGame.activeUnlocks.Contains("unl-explosionimmunity"))))
                         {
-                            (room.physicalObjects[i][j] as Creature).Stun((int)(minStun * Mathf.InverseLerp(0f, 0.5f, num)));
+                            (room.physicalObjects[i][j] as Creature).Stun((int)(minStun * Mathf.InverseLerp(0f, 0.5f, maxFalloff)));
                         }
                         if ((room.physicalObjects[i][j] as Creature).graphicsModule != null && (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts != null)
                         {
-                            for (int num10 = 0; num10 < (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts.Length; num10++)
+                            for (int part = 0; part < (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts.Length; part++)
                             {
-                                float num11 = force;
+                                float partForce = force;
                                 if (ModManager.MSC && room.physicalObjects[i][j] is Player && (room.physicalObjects[i][j] as Player).SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Artificer || ModManager.Expedition && room.game.rainWorld.ExpeditionMode && Expedition.ExpeditionGame.activeUnlocks.Contains("unl-explosionimmunity"))
                                 {
-                                    num11 *= 0.25f;
+                                    partForce *= 0.25f;
                                 }
-                                (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10].pos += PushAngle(pos, (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10].pos) * num * num11 * 5f;
-                                (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10].vel += PushAngle(pos, (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10].pos) * num * num11 * 5f;
-                                if ((room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10] is Limb)
+                                (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part].pos += PushAngle(pos, (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part].pos) * maxFalloff * partForce * 5f;
+                                (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part].vel += PushAngle(pos, (room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part].pos) * maxFalloff * partForce * 5f;
+                                if ((room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part] is Limb)
                                 {
-                                    ((room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[num10] as Limb).mode = Limb.Mode.Dangle;
+                                    ((room.physicalObjects[i][j] as Creature).graphicsModule.bodyParts[part] as Limb).mode = Limb.Mode.Dangle;
                                 }
                             }
                         }
                     }
-                    room.physicalObjects[i][j].HitByExplosion(num, this, num3);
+                    room.physicalObjects[i][j].HitByExplosion(maxFalloff, this, hitChunkIndex);
                 }
             }
         }

@@ -16,11 +16,11 @@ internal class SpearHitEffect : CosmeticSprite
         stars = new Star[UnityEngine.Random.Range(20, 30)];
         // Each Star owns two adjacent sprite slots, so its index steps by two and the array index
         // is half of it.
-        for (int num = 0; num < stars.Length * 2; num += 2)
+        for (int i = 0; i < stars.Length * 2; i += 2)
         {
-            float num2 = UnityEngine.Random.Range(0.3f, 0.6f);
+            float size = UnityEngine.Random.Range(0.3f, 0.6f);
             // Stars start at once and keep 95% of their speed per tick, drifting out for 15 ticks.
-            stars[num / 2] = new(num, pos, RWCustom.Custom.RNV() * UnityEngine.Random.Range(5f, 15f), new Vector2(num2, num2), 15, true, 0.95f, 0);
+            stars[i / 2] = new(i, pos, RWCustom.Custom.RNV() * UnityEngine.Random.Range(5f, 15f), new Vector2(size, size), 15, true, 0.95f, 0);
         }
     }
 

@@ -136,7 +136,6 @@ class WarpCreateEffect : CosmeticSprite
         sLeaser.sprites[1].color = Color.Lerp(Color.black, Color.Lerp(Color.blue, Color.white, 0.6f), darkness);
 
         foreach (Star star in stars) star.DrawSprites(sLeaser, camPos, timeStacker);
-        foreach (Star star in stars) star.DrawSprites(sLeaser, camPos, timeStacker);
     }
 
     public override void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)

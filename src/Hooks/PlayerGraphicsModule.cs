@@ -33,7 +33,7 @@ namespace TheCosmospectre.Hooks
             if (!playerRef.TryGetTarget(out var self))
                 return;
 
-            ((sLeaser.sprites[2] as TriangleMesh).element) = Futile.atlasManager.GetElementWithName("CosmoTailTexture" + "0");
+            (sLeaser.sprites[2] as TriangleMesh).element = Futile.atlasManager.GetElementWithName("CosmoTailTexture" + "0");
             // The three select box meshes are appended after the vanilla sprites; startIndex
             // records where they begin so AddToContainer can tell whether they exist yet.
             startIndex = sLeaser.sprites.Length;
@@ -67,46 +67,46 @@ namespace TheCosmospectre.Hooks
                 // Vertices come in pairs along the tail; j / 2 gives the pair index and j % 2
                 // picks the bottom or top edge of the texture, mapped into the element's UV
                 // rectangle so an atlas sub-image is sampled.
-                float num = (float)(j / 2) / (float)(tail.vertices.Length / 2);
-                Vector2 vector2 = new Vector2(num, (float)(j % 2));
-                vector2.x = Mathf.Lerp(tail.element.uvBottomLeft.x, tail.element.uvTopRight.x, vector2.x);
-                vector2.y = Mathf.Lerp(tail.element.uvBottomLeft.y, tail.element.uvTopRight.y, vector2.y);
-                tail.UVvertices[j] = vector2;
+                float along = (float)(j / 2) / (tail.vertices.Length / 2);
+                Vector2 uv = new Vector2(along, j % 2);
+                uv.x = Mathf.Lerp(tail.element.uvBottomLeft.x, tail.element.uvTopRight.x, uv.x);
+                uv.y = Mathf.Lerp(tail.element.uvBottomLeft.y, tail.element.uvTopRight.y, uv.y);
+                tail.UVvertices[j] = uv;
             }
-            Vector2 vector = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
-            Vector2 vector3 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
+            Vector2 headPos = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
+            Vector2 hipsPos = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
             // Tail root sits three quarters of the way from the head position toward the hip
             // position.
-            Vector2 vector4 = (vector3 * 3f + vector) / 4f;
-            float num3 = 1f - 0.2f * self.malnourished;
-            float num4 = 10f;
+            Vector2 segmentStart = (hipsPos * 3f + headPos) / 4f;
+            float widthScale = 1f - 0.2f * self.malnourished;
+            float width = 10f;
             for (int k = 0; k < self.tail.Length; k++)
             {
-                Vector2 vector5 = Vector2.Lerp(self.tail[k].lastPos, self.tail[k].pos, timeStacker);
-                Vector2 normalized = (vector5 - vector4).normalized;
-                Vector2 perp = Custom.PerpendicularVector(normalized);
-                float num5 = Vector2.Distance(vector5, vector4) / 5f;
+                Vector2 segmentPos = Vector2.Lerp(self.tail[k].lastPos, self.tail[k].pos, timeStacker);
+                Vector2 dir = (segmentPos - segmentStart).normalized;
+                Vector2 perp = Custom.PerpendicularVector(dir);
+                float overlap = Vector2.Distance(segmentPos, segmentStart) / 5f;
                 // The first segment has no overlap offset so the tail meets the body without a
                 // gap.
                 if (k == 0)
                 {
-                    num5 = 0f;
+                    overlap = 0f;
                 }
-                (sLeaser.sprites[2] as TriangleMesh).MoveVertice(k * 4, vector4 - perp * num4 * num3 + normalized * num5 - camPos);
-                (sLeaser.sprites[2] as TriangleMesh).MoveVertice(k * 4 + 1, vector4 + perp * num4 * num3 + normalized * num5 - camPos);
+                tail.MoveVertice(k * 4, segmentStart - perp * width * widthScale + dir * overlap - camPos);
+                tail.MoveVertice(k * 4 + 1, segmentStart + perp * width * widthScale + dir * overlap - camPos);
                 if (k < self.tail.Length - 1)
                 {
-                    (sLeaser.sprites[2] as TriangleMesh).MoveVertice(k * 4 + 2, vector5 - perp * self.tail[k].stretched * self.tail[k].rad * 2f * num3 - normalized * num5 - camPos);
-                    (sLeaser.sprites[2] as TriangleMesh).MoveVertice(k * 4 + 3, vector5 + perp * self.tail[k].stretched * self.tail[k].rad * 2f * num3 - normalized * num5 - camPos);
+                    tail.MoveVertice(k * 4 + 2, segmentPos - perp * self.tail[k].stretched * self.tail[k].rad * 2f * widthScale - dir * overlap - camPos);
+                    tail.MoveVertice(k * 4 + 3, segmentPos + perp * self.tail[k].stretched * self.tail[k].rad * 2f * widthScale - dir * overlap - camPos);
                 }
                 else
                 {
-                    (sLeaser.sprites[2] as TriangleMesh).MoveVertice(k * 4 + 2, vector5 - camPos);
+                    tail.MoveVertice(k * 4 + 2, segmentPos - camPos);
                 }
                 // Width carried to the next segment is this segment's stretched radius without the
                 // malnourishment scale, which is applied again when it is used.
-                num4 = self.tail[k].stretched * self.tail[k].rad * 2f;
-                vector4 = vector5;
+                width = self.tail[k].stretched * self.tail[k].rad * 2f;
+                segmentStart = segmentPos;
             }
 
             foreach (var s in sLeaser.sprites)
@@ -123,13 +123,13 @@ namespace TheCosmospectre.Hooks
                 }
             }
             for (int i = 0; i < boxes.Length; i++)
-                boxes[i].DrawSprites(sLeaser, rCam, timeStacker, camPos, vector);
+                boxes[i].DrawSprites(sLeaser, rCam, timeStacker, camPos, headPos);
 
             // frame advances 0..14 and wraps, so frame / 5 is 0..2 and the tail cycles through
             // textures 1..3, each held for five ticks; the name check avoids an atlas lookup when
             // the frame has not changed.
-            if ((sLeaser.sprites[2] as TriangleMesh).element.name != "CosmoTailTexture" + (1 + (frame / 5)).ToString())
-                (sLeaser.sprites[2] as TriangleMesh).element = Futile.atlasManager.GetElementWithName("CosmoTailTexture" + (1 +  (frame / 5)).ToString());
+            if (tail.element.name != "CosmoTailTexture" + (1 + (frame / 5)).ToString())
+                tail.element = Futile.atlasManager.GetElementWithName("CosmoTailTexture" + (1 +  (frame / 5)).ToString());
         }
 
         public void Update()
@@ -210,7 +210,7 @@ namespace TheCosmospectre.Hooks
             {
                 // A box is marked disabled only when data is given, isDisable is set, and its warp
                 // slot is empty; an empty slot shows no label.
-                boxes[i].Show(newShow, isDisable && data != null && (data != null ? data.warpData[i] : null) == null, (data != null ? data.warpData[i] : null) == null ? "" : data.warpData[i].name);
+                boxes[i].Show(newShow, isDisable && data != null && data?.warpData[i] == null, data?.warpData[i] == null ? "" : data.warpData[i].name);
                 boxes[i].Select(false);
             }
         }
@@ -286,17 +286,17 @@ namespace TheCosmospectre.Hooks
             var sprite = sLeaser.sprites[startIndex] as TriangleMesh;
             for (int i = 0; i < sprite.vertices.Length; i += 2)
             {
-                // num runs from about -1 to 1 across the mesh, so each box spans roughly 50
+                // across runs from about -1 to 1 across the mesh, so each box spans roughly 50
                 // degrees centred on deg.
-                float num = (((float)(i / 2) - (float)(sprite.vertices.Length / 4)) / (float)(sprite.vertices.Length / 4));
+                float across = ((float)(i / 2) - sprite.vertices.Length / 4) / (sprite.vertices.Length / 4);
                 // Both edges start rotated 180 degrees and swing into place as showTimer rises;
                 // the outer edge uses showTimer squared, so it lags and the arc unfolds.
-                sprite.MoveVertice(i, Custom.DegToVec(Custom.LerpMap(showTimer, 0, 1, 180, 0) + deg + num * 25) * (rad + selectTimer * 10) * showTimer + center - camPos);
-                sprite.MoveVertice(i + 1, Custom.DegToVec(Custom.LerpMap(Mathf.Pow(showTimer, 2), 0, 1, 180, 0) + deg + num * 25) * (outerRad + selectTimer * 15) * showTimer + center - camPos);
+                sprite.MoveVertice(i, Custom.DegToVec(Custom.LerpMap(showTimer, 0, 1, 180, 0) + deg + across * 25) * (rad + selectTimer * 10) * showTimer + center - camPos);
+                sprite.MoveVertice(i + 1, Custom.DegToVec(Custom.LerpMap(Mathf.Pow(showTimer, 2), 0, 1, 180, 0) + deg + across * 25) * (outerRad + selectTimer * 15) * showTimer + center - camPos);
             }
-            var deg1 = Mathf.Lerp(Custom.LerpMap(showTimer, 0, 1, 180, 0), Custom.LerpMap(Mathf.Pow(showTimer, 2), 0, 1, 180, 0), 0.5f) + deg;
-            text.SetPosition(Custom.DegToVec(deg1) * ((outerRad + rad) / 2 + selectTimer * 12.5f) * showTimer + center - camPos);
-            text.rotation = deg1;
+            var textDeg = Mathf.Lerp(Custom.LerpMap(showTimer, 0, 1, 180, 0), Custom.LerpMap(Mathf.Pow(showTimer, 2), 0, 1, 180, 0), 0.5f) + deg;
+            text.SetPosition(Custom.DegToVec(textDeg) * ((outerRad + rad) / 2 + selectTimer * 12.5f) * showTimer + center - camPos);
+            text.rotation = textDeg;
             text.scale = showTimer * 0.7f;
             // Disabled boxes show at half brightness with a red tint; selection adds up to 0.3
             // alpha on top.

@@ -594,14 +594,14 @@ public class PlayerModule
             game.roomRealizer = new RoomRealizer(game.roomRealizer.followCreature, world);
         }
         game.overWorld.activeWorld = world;
-        int num = 0;
+        int exitNode = 0;
         // Picks the first exit node that has a real connection, used below as the abstract node
         // for every moved player. If no such exit exists, node 0 is kept.
         for (int k = 0; k < abstractRoom.nodes.Length; k++)
         {
             if (abstractRoom.nodes[k].type == AbstractRoomNode.Type.Exit && k < abstractRoom.connections.Length && abstractRoom.connections[k] > -1)
             {
-                num = k;
+                exitNode = k;
                 break;
             }
         }
@@ -631,7 +631,7 @@ public class PlayerModule
             }
             abstractCreature.world = world;
             abstractCreature.pos.room = abstractRoom.index;
-            abstractCreature.pos.abstractNode = num;
+            abstractCreature.pos.abstractNode = exitNode;
             abstractCreature.pos.x = newPos.x;
             abstractCreature.pos.y = newPos.y;
             // The AI map is re-seeded for the new world only once, on the first player, not once
@@ -704,14 +704,14 @@ public class PlayerModule
             {
                 for (int l = 0; l < allConnectedObjects.Count; l++)
                 {
-                    int num2 = 0;
+                    int copies = 0;
                     for (int m = 0; m < abstractRoom.realizedRoom.updateList.Count; m++)
                     {
                         if (allConnectedObjects[l].realizedObject == abstractRoom.realizedRoom.updateList[m])
                         {
-                            num2++;
+                            copies++;
                         }
-                        if (num2 > 1 && allConnectedObjects[l].realizedObject == abstractRoom.realizedRoom.updateList[m])
+                        if (copies > 1 && allConnectedObjects[l].realizedObject == abstractRoom.realizedRoom.updateList[m])
                         {
                             abstractRoom.realizedRoom.updateList.RemoveAt(m--);
                         }
@@ -739,14 +739,10 @@ public class PlayerModule
                 if (abstractCreature.creatureTemplate.type == CreatureTemplate.Type.Overseer && (abstractCreature.abstractAI as OverseerAbstractAI).playerGuide)
                 {
                     // KillPlayerGuideInNewWorld is private on OverWorld, so it is reached through
-                    // reflection. If the method name does not match, info3 is null and Invoke
+                    // reflection. If the method name does not match, killGuide is null and Invoke
                     // throws.
-                    MethodInfo info3 = typeof(OverWorld).GetMethod("KillPlayerGuideInNewWorld", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                    object[] parameters3 = new object[]
-                    {
-                        world,abstractCreature
-                    };
-                    info3.Invoke(game.overWorld, parameters3);
+                    MethodInfo killGuide = typeof(OverWorld).GetMethod("KillPlayerGuideInNewWorld", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                    killGuide.Invoke(game.overWorld, new object[] { world, abstractCreature });
                 }
             }
             if (j == 0)

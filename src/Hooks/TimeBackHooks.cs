@@ -84,32 +84,32 @@ namespace TheCosmospectre.Hooks
             {
                 if (type == targetType)
                     continue;
-                bool flag = false;
+                bool isChild = false;
                 // Walks the whole base chain, so indirect subclasses of targetType are hooked too,
                 // unless a type in noType, or a direct child of one, shows up on the way.
-                for (Type type1 = type; type1.BaseType != null; type1 = type1.BaseType)
+                for (Type ancestor = type; ancestor.BaseType != null; ancestor = ancestor.BaseType)
                 {
                     if (noType != null)
                     {
                         bool isBan = false;
                         for (int i = 0; i < noType.Length; i++)
                         {
-                            if (type1.BaseType == noType[i] || type1 == noType[i])
+                            if (ancestor.BaseType == noType[i] || ancestor == noType[i])
                             {
                                 isBan = true;
-                                if (type1 == noType[i]) Plugin.Log("Ban hook for " + noType[i].Name);
+                                if (ancestor == noType[i]) Plugin.Log("Ban hook for " + noType[i].Name);
                                 break;
                             }
                         }
                         if (isBan)
                         {
-                            flag = false;
+                            isChild = false;
                             break;
                         }
                     }
-                    if (type1.BaseType == targetType) flag = true;
+                    if (ancestor.BaseType == targetType) isChild = true;
                 }
-                if (flag)
+                if (isChild)
                 {
                     try
                     {
@@ -286,11 +286,11 @@ namespace TheCosmospectre.Hooks
             {
                 for (int j = 8; j < 16; j++)
                 {
-                    Color color2 = self.paletteTexture.GetPixel(i, j - 8);
+                    Color color = self.paletteTexture.GetPixel(i, j - 8);
                     // Fourth root makes the grey appear early: a timer of 0.0625 already gives 0.5
                     // desaturation.
-                    color2 = Color.Lerp(color2, new Color((color2.r + color2.g + color2.b) / 3f, (color2.r + color2.g + color2.b) / 3f, (color2.r + color2.g + color2.b) / 3f), Mathf.Pow(ForceBlack == 0 ? backPalTimer : ForceBlack, 0.25f));
-                    self.paletteTexture.SetPixel(i, j - 8, Color.Lerp(color2, self.ghostFadeTex.GetPixel(i, j), (ForceBlack == 0 ? backPalTimer : ForceBlack) * 0.9f));
+                    color = Color.Lerp(color, new Color((color.r + color.g + color.b) / 3f, (color.r + color.g + color.b) / 3f, (color.r + color.g + color.b) / 3f), Mathf.Pow(ForceBlack == 0 ? backPalTimer : ForceBlack, 0.25f));
+                    self.paletteTexture.SetPixel(i, j - 8, Color.Lerp(color, self.ghostFadeTex.GetPixel(i, j), (ForceBlack == 0 ? backPalTimer : ForceBlack) * 0.9f));
                 }
             }
             self.paletteTexture.Apply(updateMipmaps: false);

@@ -168,12 +168,12 @@ namespace TheCosmospectre.Hooks
             // Chunks move only in a room, and only if both snapshots captured chunk positions.
             // Held objects keep their positions so they follow their holder; weapon rotation still
             // rewinds.
-            if (preTick is ObjectEvent _preTick && obj.room != null && chunkPos != null && _preTick.chunkPos != null
+            if (preTick != null && obj.room != null && chunkPos != null && preTick.chunkPos != null
                 && obj.grabbedBy.Count == 0)
             {
                 for (int i = 0; i < obj.bodyChunks.Length; i++)
                 {
-                    obj.bodyChunks[i].pos = Vector2.Lerp(chunkPos[i], _preTick.chunkPos[i], timeStacker);
+                    obj.bodyChunks[i].pos = Vector2.Lerp(chunkPos[i], preTick.chunkPos[i], timeStacker);
                 }
             }
             if (obj is Weapon weapon)

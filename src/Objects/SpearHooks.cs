@@ -81,29 +81,29 @@ internal static class SpearHooks
         // lizard takes the hit twice when orig also applies it.
         if(damage > 1000f)
         {
-            float num = damage / self.Template.baseDamageResistance;
-            float num2 = (damage * 30f + stunBonus) / self.Template.baseStunResistance;
+            float hitDamage = damage / self.Template.baseDamageResistance;
+            float hitStun = (damage * 30f + stunBonus) / self.Template.baseStunResistance;
             if (type.Index != -1)
             {
                 if (self.Template.damageRestistances[type.Index, 0] > 0f)
                 {
-                    num /= self.Template.damageRestistances[type.Index, 0];
+                    hitDamage /= self.Template.damageRestistances[type.Index, 0];
                 }
                 if (self.Template.damageRestistances[type.Index, 1] > 0f)
                 {
-                    num2 /= self.Template.damageRestistances[type.Index, 1];
+                    hitStun /= self.Template.damageRestistances[type.Index, 1];
                 }
             }
-            self.voice.MakeSound(LizardVoice.Emotion.PainImpact, Mathf.Max(num * 2f, num2 / 40f));
+            self.voice.MakeSound(LizardVoice.Emotion.PainImpact, Mathf.Max(hitDamage * 2f, hitStun / 40f));
             // Chunk 0 is the head; a mouth hit multiplies damage by 1.5 and doubles stun, capped
             // at 120 ticks.
             if (hitChunk != null && hitChunk.index == 0 && directionAndMomentum != null)
             {
                 if (self.HitInMouth(directionAndMomentum.Value))
                 {
-                    num *= 1.5f;
-                    num2 = Mathf.Min(num2 * 2f, 120f);
-                    self.LizardState.throatHealth -= num;
+                    hitDamage *= 1.5f;
+                    hitStun = Mathf.Min(hitStun * 2f, 120f);
+                    self.LizardState.throatHealth -= hitDamage;
                 }
             }
             if (directionAndMomentum != null)
@@ -118,9 +118,9 @@ internal static class SpearHooks
                 self.turnedByRockCounter = 20;
             }
             // Below 0.75 health the stun grows randomly, up to double at zero health.
-            num2 *= 1f + Mathf.InverseLerp(0.75f, 0f, self.LizardState.health) * Random.value;
-            self.Stun((int)num2);
-            self.LizardState.health -= num;
+            hitStun *= 1f + Mathf.InverseLerp(0.75f, 0f, self.LizardState.health) * Random.value;
+            self.Stun((int)hitStun);
+            self.LizardState.health -= hitDamage;
         }
         orig(self, source, directionAndMomentum, hitChunk, onAppendagePos, type, damage, stunBonus);
     }
