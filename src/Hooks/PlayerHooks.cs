@@ -354,7 +354,7 @@ namespace TheCosmospectre.Hooks
                         return modules.TryGetValue(player, out var module) && module.DisableDrip();
                     });
                     c.Emit(OpCodes.Brfalse_S, label1);
-                    c.EmitDelegate((Room _, Vector2 vector2, Vector2 vector3, bool arg3) => { });
+                    c.EmitDelegate((Room room, Vector2 pos, Vector2 vel, bool waterColor) => { });
                     c.Emit(OpCodes.Br_S, label2);
                     c.MarkLabel(label1);
                     c.GotoNext(

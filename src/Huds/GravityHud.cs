@@ -153,7 +153,7 @@ internal class GravityHud : HUD.HudPart
         if (circle is null) return;
         useCircles.Remove(circle);
         // Circles right of the removed one slide left one 50 pixel slot to close the gap.
-        foreach (var _circle in useCircles) if (_circle.ToOffset.x > circle.ToOffset.x) _circle.ToOffset -= 50f * Vector2.right;
+        foreach (var other in useCircles) if (other.ToOffset.x > circle.ToOffset.x) other.ToOffset -= 50f * Vector2.right;
         circle.Hide();
         circles.Enqueue(circle);
     }

@@ -87,9 +87,9 @@ namespace TheCosmospectre.Hooks.StaticHook
             // SlugBase character with a WorldState feature maps it to the first listed world state
             // whose index is not -1.
             SlugcatStats.Name actual = MenuHooks.CurrentName;
-            if(SlugBase.SlugBaseCharacter.TryGet(actual,out var beA) && GameFeatures.WorldState.TryGet(beA,out var sts))
+            if(SlugBase.SlugBaseCharacter.TryGet(actual,out var character) && GameFeatures.WorldState.TryGet(character,out var worldStates))
             {
-                actual = sts.First(i=> i.index != -1);
+                actual = worldStates.First(i=> i.index != -1);
             }
             
 
@@ -467,9 +467,9 @@ namespace TheCosmospectre.Hooks.StaticHook
         {
             private WeakReference<MiscWorldSaveData> dataRef;
             private const string FEATUREKEY = "COSMOSMISC";
-            public Dictionary<string, int> SSCovAllTimeLine = new();
+            public Dictionary<string, int> SSConvAllTimeLine = new();
             public Dictionary<string, int> SSThrowAllTimeLine = new();
-            public Dictionary<string, int> DMCovAllTimeLine = new();
+            public Dictionary<string, int> DMConvAllTimeLine = new();
             public Dictionary<string, int> DMThrowAllTimeLine = new();
             public Dictionary<string, string> SLStateAllTimeLine = new();
 
@@ -493,9 +493,9 @@ namespace TheCosmospectre.Hooks.StaticHook
                         {
                             isFind = true;
                             Plugin.Log("MiscEx : Load data");
-                            LBS.LoadFromString(out SSCovAllTimeLine, ds[1]);
+                            LBS.LoadFromString(out SSConvAllTimeLine, ds[1]);
                             LBS.LoadFromString(out SSThrowAllTimeLine, ds[2]);
-                            LBS.LoadFromString(out DMCovAllTimeLine, ds[3]);
+                            LBS.LoadFromString(out DMConvAllTimeLine, ds[3]);
                             LBS.LoadFromString(out DMThrowAllTimeLine, ds[4]);
                             LBS.LoadFromString(out SLStateAllTimeLine, ds[5]);
                             break;
@@ -505,12 +505,12 @@ namespace TheCosmospectre.Hooks.StaticHook
                 data.unrecognizedSaveStrings.RemoveAll(i => i.StartsWith(FEATUREKEY));
                 if (!isFind)
                     Plugin.Log("MiscEx : Can't found misc dataEx");
-                LBS.AddDefault(SSCovAllTimeLine);
+                LBS.AddDefault(SSConvAllTimeLine);
                 LBS.AddDefault(SSThrowAllTimeLine);
-                LBS.AddDefault(DMCovAllTimeLine);
+                LBS.AddDefault(DMConvAllTimeLine);
                 LBS.AddDefault(DMThrowAllTimeLine);
                 LBS.AddDefault(SLStateAllTimeLine);
-                LBS.LoadData(SSCovAllTimeLine, out data.SSaiConversationsHad);
+                LBS.LoadData(SSConvAllTimeLine, out data.SSaiConversationsHad);
                 LBS.LoadData(SSThrowAllTimeLine, out data.SSaiThrowOuts);
                 // An empty stored SL state means this time line has never saved one, so the oracle
                 // state is reset for it. The reset hook swaps in the current time line. A stored
@@ -527,15 +527,15 @@ namespace TheCosmospectre.Hooks.StaticHook
                 Plugin.Log("MiscEx : Up to date & Save misc dataEx");
                 if (!dataRef.TryGetTarget(out var data)) return string.Empty;
 
-                LBS.CopyData(SSCovAllTimeLine, data.SSaiConversationsHad);
+                LBS.CopyData(SSConvAllTimeLine, data.SSaiConversationsHad);
                 LBS.CopyData(SSThrowAllTimeLine, data.SSaiThrowOuts);
                 // The SL oracle state is saved as its string form, so each time line keeps its own
                 // oracle progress.
                 LBS.CopyData(SLStateAllTimeLine, data.SLOracleState.ToString());
                 StringBuilder sb = new();
-                sb.Append(FEATUREKEY + "<mwP>" + LBS.SaveToString(SSCovAllTimeLine) + "<mwP>");
+                sb.Append(FEATUREKEY + "<mwP>" + LBS.SaveToString(SSConvAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(SSThrowAllTimeLine) + "<mwP>");
-                sb.Append(LBS.SaveToString(DMCovAllTimeLine) + "<mwP>");
+                sb.Append(LBS.SaveToString(DMConvAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(DMThrowAllTimeLine) + "<mwP>");
                 sb.Append(LBS.SaveToString(SLStateAllTimeLine) + "<mwA>");
                 if (Plugin.DevEnabled)
