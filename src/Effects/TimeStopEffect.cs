@@ -71,9 +71,9 @@ internal class TimeStopEffect : CosmeticSprite, Hooks.TimeStopHooks.IPausedUpdat
         {
             sLeaser.RemoveAllSpritesFromContainer();
         }
-        var vector = Vector2.Lerp(player.mainBodyChunk.lastPos, player.mainBodyChunk.pos, timeStacker);
-        sLeaser.sprites[0].x = vector.x - camPos.x;
-        sLeaser.sprites[0].y = vector.y - camPos.y;
+        var bodyPos = Vector2.Lerp(player.mainBodyChunk.lastPos, player.mainBodyChunk.pos, timeStacker);
+        sLeaser.sprites[0].x = bodyPos.x - camPos.x;
+        sLeaser.sprites[0].y = bodyPos.y - camPos.y;
         if (!isEnd)
         {
             // The ring grows from scale 1 to 120 over 30 ticks, its red fading out and its blue

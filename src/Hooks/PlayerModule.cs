@@ -448,8 +448,8 @@ public class PlayerModule
                         }, player, player.room));
                     }
                 }
-                if (PlayerGraphicsHooks.modules.TryGetValue(player.graphicsModule as PlayerGraphics, out var m2))
-                    m2.Show(false, warpData, true);
+                if (PlayerGraphicsHooks.modules.TryGetValue(player.graphicsModule as PlayerGraphics, out var m))
+                    m.Show(false, warpData, true);
                 warpTarget = 0;
             }
         }

@@ -84,7 +84,7 @@ namespace TheCosmospectre.Hooks.StaticHook
 
                         var page = 
                             self.slugcatPages.First(i => i.slugcatNumber == Plugin.TheCosmospectre)
-                                is SlugcatSelectMenu.SlugcatPageContinue page1 ? page1 : null;
+                                as SlugcatSelectMenu.SlugcatPageContinue;
 
                         // ReplaceSingle changes randomRegion in place, so the scramble builds up
                         // until the next full rebuild.
@@ -181,7 +181,7 @@ namespace TheCosmospectre.Hooks.StaticHook
 
                     var page = 
                         self.slugcatPages.First(i => i.slugcatNumber == Plugin.TheCosmospectre)
-                            is SlugcatSelectMenu.SlugcatPageContinue page1 ? page1 : null;
+                            as SlugcatSelectMenu.SlugcatPageContinue;
 
                     if (page.saveGameData.shelterName is string region 
                         && region.Length > 2)
