@@ -37,7 +37,7 @@ namespace TheCosmospectre.Hooks
             // The three select box meshes are appended after the vanilla sprites; startIndex
             // records where they begin so AddToContainer can tell whether they exist yet.
             startIndex = sLeaser.sprites.Length;
-            Array.Resize(ref sLeaser.sprites, startIndex + 3);
+            Array.Resize(ref sLeaser.sprites, startIndex + boxes.Length);
 
             var length = boxes.Length;
             for (int i = 0; i < boxes.Length; i++)
