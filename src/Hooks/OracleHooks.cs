@@ -393,9 +393,9 @@ internal static class OracleHooks
         {
             // Registers for this region and story character may take over SeePlayer. The first
             // that returns true stops the vanilla handler.
-            var reg = registers.Where(reg => reg.RegionName == self.oracle.room.world.name && reg.Slugcat == self.oracle.room.game.StoryCharacter);
+            var matching = registers.Where(reg => reg.RegionName == self.oracle.room.world.name && reg.Slugcat == self.oracle.room.game.StoryCharacter);
 
-            if (reg.Any(reg => reg.SeePlayer(self)))
+            if (matching.Any(reg => reg.SeePlayer(self)))
                 return;
         }
         orig(self);
