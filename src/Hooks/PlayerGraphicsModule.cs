@@ -210,7 +210,7 @@ namespace TheCosmospectre.Hooks
             {
                 // A box is marked disabled only when data is given, isDisable is set, and its warp
                 // slot is empty; an empty slot shows no label.
-                boxes[i].Show(newShow, isDisable && data != null && data?.warpData[i] == null, data?.warpData[i] == null ? "" : data.warpData[i].name);
+                boxes[i].Show(newShow, isDisable && data != null && data.warpData[i] == null, data?.warpData[i] == null ? "" : data.warpData[i].name);
                 boxes[i].Select(false);
             }
         }
